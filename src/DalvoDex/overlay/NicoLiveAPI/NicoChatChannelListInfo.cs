@@ -1,0 +1,3 @@
+namespace DalvoDex.overlay.NicoLiveAPI
+{
+}

@@ -1,0 +1,6 @@
+using System.Net.Sockets;
+using DalvoDex.player.utils;
+
+namespace DalvoDex.overlay.NicoLiveAPI
+{
+}
