@@ -5,16 +5,11 @@ using System.Windows.Forms;
 using System.Security.Policy;
 
 using DalvoDex.overlay.data;
-using DalvoDex.player.config;
-using DalvoDex.lib.config;
 using DalvoDex.player.data;
 using DalvoDex.player.utils;
 
 using Quarivex.lib.log;
-using DalvoDex.player.tcnote;
-using DalvoDex.player.battle;
 using System.Collections.Generic;
-using DalvoDex.player.web;
 
 namespace DalvoDex.player
 {

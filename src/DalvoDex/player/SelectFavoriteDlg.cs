@@ -7,9 +7,6 @@ using System.Security.Policy;
 
 using DalvoDex.player.data;
 using DalvoDex.player.utils;
-using DalvoDex.player.config;
-using DalvoDex.player.twitter;
-using DalvoDex.player.web;
 using Quarivex.lib.log;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Web;
 using System.Web.Script.Serialization;
-using Quarivex.lib.json;
 
 namespace DalvoDex.overlay.NicoLiveAPI
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using Quarivex.OverlayWindow;
 using Quarivex.lib.lib2ch;
-using DalvoDex.overlay.common;
 
 namespace DalvoDex.overlay.data
 {

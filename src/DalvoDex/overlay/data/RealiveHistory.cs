@@ -8,7 +8,6 @@ using Quarivex.lib.lib2ch;
 
 using DalvoDex.player.data;
 using DalvoDex.player.utils;
-using DalvoDex.overlay.graph;
 using DalvoDex.overlay.NicoLiveAPI;
 using DalvoDex.overlay.utils;
 namespace DalvoDex.overlay.data

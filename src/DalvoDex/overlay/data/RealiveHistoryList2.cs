@@ -6,7 +6,6 @@ using DalvoDex.player;
 using System.Web;
 
 using DalvoDex.player.data;
-using DalvoDex.player.config;
 using DalvoDex.player.utils;
 using System.Windows.Forms;
 

@@ -18,11 +18,8 @@ using DalvoDex.overlay.NicoLiveAPI;
 using DalvoDex.overlay.data;
 using DalvoDex.overlay.utils;
 
-using DalvoDex.player.controls;
 using DalvoDex.player.data;
-using DalvoDex.player.forms;
 using DalvoDex.player.utils;
-using DalvoDex.player.WrapperPlayer;
 using DalvoDex.player.message;
 
 namespace DalvoDex.player.core

@@ -343,7 +343,7 @@ namespace DalvoDex.player.core
 			this.commentUrlInfo = commentUrlInfo;
 
 			bool load = true;
-			if (optionInfo.commentMode == LoadCommentType.LocalWithExistence) {
+			if (optionInfo.commentMode == LoadCommentMode.local) {
 				if (getLocalCommentFile(commentUrlInfo, favoriteInfo)) {
 					//サーバから全件取ってくる必要はない
 					load = false;

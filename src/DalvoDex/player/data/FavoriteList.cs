@@ -15,7 +15,6 @@ using DalvoDex.overlay.NicoLiveAPI;
 using DalvoDex.overlay.utils;
 
 using Quarivex.lib.lib2ch;
-using Quarivex.lib.db;
 
 namespace DalvoDex.player.data
 {

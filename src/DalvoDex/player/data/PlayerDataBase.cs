@@ -73,6 +73,15 @@ namespace DalvoDex.player.data
     }
 
     /// <summary>
+    /// お気に入りファイルのメディアタイプ(Mediaのtype属性)
+    /// </summary>
+    public enum PlayMediaType
+    {
+        video = 0,
+        dvd = 1
+    }
+
+    /// <summary>
     /// 番組プレイヤーを起動した際のプロセスタイプ
     /// </summary>
     public enum PlayerProcessTypeEnum

@@ -197,6 +197,7 @@ namespace DalvoDex.player.message
   /// <summary>
   /// プレイヤーエラーメッセージ
   /// </summary>
+  [Serializable]
   public class PlayerErrorMessage : PlayerMessage
   {
     public PlayerErrorMessage(int sourceTcpPort)

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using DalvoDex.overlay.data;
 using DalvoDex.player.core;
 using DalvoDex.player.data;
-using DalvoDex.player.forms;
 
 namespace DalvoDex.player.utils
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using DalvoDex.player.forms;
 using evrolin.shareware;
 using evrolin.shareware.data;
 using DalvoDex.player.data;

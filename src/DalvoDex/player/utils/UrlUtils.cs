@@ -23,7 +23,7 @@ namespace DalvoDex.player.utils
 				for(int j=i+1; j<listView.Items.Count; j++){
 					ListViewItem item2 = listView.Items[j];
 					CommentUrlInfo urlInfo2 = (CommentUrlInfo)item2.Tag;
-					if(urlInfo1.commentMediaType == CommentMediaType.url && urlInfo2.commentMediaType == CommentMediaType.url){
+					if(urlInfo1.commentMediaType == CommentMediaType.commentUrl && urlInfo2.commentMediaType == CommentMediaType.commentUrl){
 						if(urlInfo1.commentUrl.Equals(urlInfo2.commentUrl)){
 							result = true;
 							break;
