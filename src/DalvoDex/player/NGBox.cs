@@ -114,8 +114,8 @@ namespace DalvoDex.player
         {
           NGInfo tablngInfo = (NGInfo)item.Tag;
 
-          // 修正中の自分自身は対象外
-          if (tablngInfo == this.ngInfo)
+          // 修正中の自分自身(複製を渡されても、編集元の選択行)は対象外
+          if (tablngInfo == this.ngInfo || (this.ngInfo != null && item.Selected))
             continue;
 
           switch (cmbNGType.SelectedIndex)

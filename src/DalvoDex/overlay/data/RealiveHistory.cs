@@ -281,9 +281,9 @@ namespace DalvoDex.overlay.data
             }
             if (folder == null)
             {
-                // Fallback used when no stored path gives a folder. It reads optionInfo, so
-                // optionInfo must be set on this record at this point.
-                folder = this.optionInfo.realive.LiveCommentPath + "\\" + this.historyId;
+                // Fallback used when no stored path gives a folder: the session folder that
+                // RealiveHistoryList.recreate makes under the options' live comment path.
+                folder = DalvoDexControl.getInstance().optionInfo.overlayOption.liveCommentPath + "\\" + this.historyId;
             }
             if (Directory.Exists(folder))
             {

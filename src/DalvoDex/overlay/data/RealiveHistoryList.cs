@@ -68,7 +68,7 @@ namespace DalvoDex.overlay.data
             {
                 foreach (RealiveHistory item in historyList)
                 {
-                    if (item.historyId.Equals(historyId))
+                    if (historyId.Equals(item.historyId))
                     {
                         return item;
                     }
@@ -736,11 +736,9 @@ namespace DalvoDex.overlay.data
 
                                         if ("net".Equals(strWork))
                                         {
-                                            // boardType is kept across elements rather than stored
-                                            // on real_info. Both the live2ch Board2chInfo and the
-                                            // media2ch option block read it later, so livemedia
-                                            // must come before both. It is not reset between
-                                            // histories.
+                                            // boardType is also kept across elements: the live2ch
+                                            // Board2chInfo and the media2ch option block read it
+                                            // later, so livemedia must come before both.
                                             boardType = Board2chType.net;
                                         }
                                         else if ("open".Equals(strWork))
@@ -763,6 +761,7 @@ namespace DalvoDex.overlay.data
                                     {
                                         boardType = Board2chType.net;
                                     }
+                                    real_info.liveMedia.boardType = boardType;
 
 
                                 }

@@ -703,8 +703,7 @@ namespace DalvoDex.player.data
                             try
                             {
                                 // A missing or non-numeric type is read as video. An unknown
-                                // number creates no new entry, and the entry from the previous
-                                // element is added again.
+                                // number creates no entry and the bookmark is skipped.
                                 kind = int.Parse(stData);
                             }
                             catch (Exception)
@@ -729,6 +728,10 @@ namespace DalvoDex.player.data
                                     wkFavoriteInfo.commentShadow = isShadow;
                                     wkFavoriteInfo.favoriteId = stFavoriteId;
                                     wkFavoriteInfo.isLoad = true;
+                                    break;
+
+                                default:
+                                    wkFavoriteInfo = null;
                                     break;
                             }
 
@@ -761,7 +764,7 @@ namespace DalvoDex.player.data
 
                             stData = reader.GetAttribute("registerDate");
                             if (stData != null
-                                && stData.Length > 0) {
+                                && stData.Length > 0 && wkFavoriteInfo != null) {
 
                                 try
                                 {
@@ -776,11 +779,14 @@ namespace DalvoDex.player.data
 
                             // A bookmark is added to the list of the innermost open folder and
                             // gets that folder as its parent. At top level it has no parent.
-                            targetList.Add(wkFavoriteInfo);
-                            if (parentList.Count >= 1)
+                            if (wkFavoriteInfo != null)
                             {
-                                FavoriteInfo parentInfo = parentList[parentList.Count - 1];
-                                wkFavoriteInfo.parent = parentInfo;
+                                targetList.Add(wkFavoriteInfo);
+                                if (parentList.Count >= 1)
+                                {
+                                    FavoriteInfo parentInfo = parentList[parentList.Count - 1];
+                                    wkFavoriteInfo.parent = parentInfo;
+                                }
                             }
                         }
                         else if (reader.LocalName.Equals("comment"))

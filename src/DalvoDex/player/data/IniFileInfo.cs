@@ -289,7 +289,7 @@ namespace DalvoDex.player.data
             pInfo.rightWidth = playerInfo.rightWidth;
             pInfo.groupListWidth = playerInfo.groupListWidth;
 
-            return playerInfo;
+            return pInfo;
         }
     }
 }

@@ -81,7 +81,9 @@ namespace DalvoDex.player.utils
 		}
 		
 		public static string getMediaPlayerPath(){
-			string path = execPath + @"\" + PLAYER_ENGINE;
+			// Path.Combine: the started process takes its folder from this path, so it must use the
+			// platform's separator.
+			string path = Path.Combine(execPath, PLAYER_ENGINE);
 			return path;
 		}
 		
