@@ -53,8 +53,7 @@ namespace DalvoDex.overlay.data
             info.liveMedia.boardType = this.liveMedia.boardType;
             if (this.liveMedia.boardInfo != null)
             {
-                info.liveMedia.boardInfo = new Board2chInfo(this.liveMedia.boardInfo.boardName,
-                    this.liveMedia.boardInfo.boardUrl, this.liveMedia.boardInfo.boardType);
+                info.liveMedia.boardInfo = this.liveMedia.boardInfo.clone();
             }
             info.liveMedia.thread = this.liveMedia.thread;
             info.liveMedia.useRegExp = this.liveMedia.useRegExp;

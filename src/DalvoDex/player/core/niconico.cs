@@ -55,6 +55,9 @@ namespace DalvoDex.player.core
 		private string videoId;
 		private bool is_premium;
 		private int maxNo;
+		// The thread's last_res as the server (or a saved reply) last gave it; commentCount may
+		// hold the number of cached comments instead.
+		private int lastRes;
 
 		private string videoPlayerUrl;
 
@@ -281,6 +284,7 @@ namespace DalvoDex.player.core
 				} catch (Exception) {
 					commentCount = 0;
 				}
+				lastRes = commentCount;
 				if (node.Attributes["ticket"] != null) {
 					ticket = node.Attributes["ticket"].Value;
 				}
@@ -393,7 +397,8 @@ namespace DalvoDex.player.core
 				return false;
 			}
 
-			string[] paths = Directory.GetFiles(optionInfo.commentPath, vtype + videoId + "*." + saveCommentFileExt);
+			// "_" after the id, so loading sm123 does not take the files of sm1234.
+			string[] paths = Directory.GetFiles(optionInfo.commentPath, vtype + videoId + "_*." + saveCommentFileExt);
 			foreach (string path in paths) {
 				FileInfo fInfo = new FileInfo(path);
 				Match cdate = regex_commentFile.Match(fInfo.Name);
@@ -488,6 +493,7 @@ namespace DalvoDex.player.core
 						// Counts are summed across full comment files, unlike update files, which
 						// keep the largest value seen. A bad value resets the running total to 0.
 						commentCount += Int32.Parse(sval);
+						lastRes = Math.Max(lastRes, Int32.Parse(sval));
 					} catch (Exception) {
 						commentCount = 0;
 					}
@@ -571,6 +577,7 @@ namespace DalvoDex.player.core
 					try {
 						sval = node.Attributes["last_res"].Value;
 						tmpval = Int32.Parse(sval);
+						lastRes = Math.Max(lastRes, tmpval);
 
 						// Update files only raise the counts, so an older update file never lowers
 						// a value already loaded.
@@ -715,6 +722,7 @@ namespace DalvoDex.player.core
 				try {
 					lastres = Int32.Parse(sval);
 					commentCount = lastres;
+					this.lastRes = lastres;
 				} catch (Exception) {
 				}
 
@@ -812,15 +820,14 @@ namespace DalvoDex.player.core
 		public override int PostComment(string mail, string comment, int vpos)
 		{
 			string stringval;
-			int lastres = commentCount;
+			int lastres = this.lastRes;
 
 			// The displayed position is shifted back to the server's timeline before posting,
 			// reversing the shift applied on load.
 			vpos = backShiftCommentVPos(vpos);
 
 			// Comments are grouped in blocks of 100, so the block number is last_res / 100, e.g.
-			// 257 gives block 2. commentCount must hold the server's last_res for the key to match
-			// the thread.
+			// 257 gives block 2. lastRes holds the server's last_res, also after a local load.
 			string res = PostComment(ticket, mail, comment, (lastres / 100), vpos);
 			if (res == null || res.Length == 0)
 				return -2;
