@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+
+using DalvoDex.player.utils;
+
+namespace DalvoDex.Tests
+{
+    /// <summary>
+    /// テスト用の一時フォルダと、起動フォルダ(DalvoDexUtilsのexecPath/playerPath)の差し替え
+    /// </summary>
+    public static class TestUtil
+    {
+        public static string newDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "dalvodex-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>プログラムの起動フォルダとユーザフォルダを一時フォルダにする</summary>
+        public static string useStartupDir()
+        {
+            string dir = newDir();
+            typeof(DalvoDexUtils).GetField("execPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, dir);
+            typeof(DalvoDexUtils).GetField("playerPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, dir);
+            return dir;
+        }
+
+        public static string write(string dir, string name, string text)
+        {
+            string path = Path.Combine(dir, name);
+            File.WriteAllText(path, text, new System.Text.UTF8Encoding(false));
+            return path;
+        }
+    }
+
+    /// <summary>
+    /// モーダルのダイアログを操作する: 手順を1つずつタイマーで実行し、出てきたメッセージボックスは閉じて文言を記録する
+    /// </summary>
+    public class UiScript
+    {
+        public List<string> messages = new List<string>();
+        private Queue<Action> steps = new Queue<Action>();
+        private Timer timer = new Timer();
+
+        public UiScript(params Action[] actions)
+        {
+            foreach (Action a in actions) steps.Enqueue(a);
+            timer.Interval = 150;
+            timer.Tick += delegate
+            {
+                foreach (Form form in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                {
+                    if (form.GetType().FullName.Contains("MessageBox"))
+                    {
+                        FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                        messages.Add(text != null ? (string)text.GetValue(form) : form.Text);
+                        form.Close();
+                        return;
+                    }
+                }
+                if (steps.Count > 0) steps.Dequeue()();
+                else timer.Stop();
+            };
+            timer.Start();
+        }
+    }
+
+    /// <summary>
+    /// stubs/sites の代役サーバ(ニコニコ・2ch)を起動し、その認証局をMonoに信頼させる
+    /// </summary>
+    public static class StandIn
+    {
+        public const int port = 18089;
+        private static Process process;
+
+        public static WebProxy start()
+        {
+            if (process == null)
+            {
+                string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+                string state = TestUtil.newDir();
+                ProcessStartInfo info = new ProcessStartInfo("dotnet",
+                    "\"" + Path.Combine(root, "stubs/sites/bin/Debug/net10.0/StandIns.dll") + "\" --port " + port + " --state " + state);
+                info.UseShellExecute = false;
+                info.RedirectStandardOutput = true;
+                process = Process.Start(info);
+                process.OutputDataReceived += delegate { };
+                AppDomain.CurrentDomain.ProcessExit += delegate { try { process.Kill(); } catch { } };
+                for (int i = 0; i < 100 && !listening(); i++) System.Threading.Thread.Sleep(100);
+                Process sync = Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user " + Path.Combine(state, "ca.crt")) { UseShellExecute = false });
+                sync.WaitForExit();
+                process.BeginOutputReadLine();
+            }
+            WebProxy proxy = new WebProxy("http://127.0.0.1:" + port);
+            WebRequest.DefaultWebProxy = proxy;
+            return proxy;
+        }
+
+        private static bool listening()
+        {
+            try
+            {
+                using (TcpClient client = new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+    }
+}
