@@ -12,6 +12,15 @@
 
 #define LINE_MAX_LEN 4096
 
+/* Windows paths use '\\' as the separator; this host uses '/'. */
+static const char *host_path(const char *file, char *buf, size_t size)
+{
+    char *p;
+    snprintf(buf, size, "%s", file);
+    for (p = buf; *p; p++) if (*p == '\\') *p = '/';
+    return buf;
+}
+
 static char *trim(char *s)
 {
     char *e;
@@ -24,7 +33,8 @@ static char *trim(char *s)
 /* Finds key in section; copies its value into out (size outSize). Returns 1 when found. */
 static int find_value(const char *file, const char *section, const char *key, char *out, size_t outSize)
 {
-    FILE *fp = fopen(file, "r");
+    char path[LINE_MAX_LEN];
+    FILE *fp = fopen(host_path(file, path, sizeof path), "r");
     char line[LINE_MAX_LEN];
     int inSection = 0, found = 0;
     if (!fp) return 0;
@@ -88,9 +98,10 @@ int GetPrivateProfileInt(const char *app, const char *key, int def, const char *
 unsigned int WritePrivateProfileString(const char *app, const char *key, const char *str, const char *file)
 {
     FILE *in, *out;
-    char line[LINE_MAX_LEN], copy[LINE_MAX_LEN], tmp[LINE_MAX_LEN];
+    char line[LINE_MAX_LEN], copy[LINE_MAX_LEN], tmp[LINE_MAX_LEN], path[LINE_MAX_LEN];
     int inSection = 0, sectionSeen = 0, written = 0;
     if (!app || !file) return 0;
+    file = host_path(file, path, sizeof path);
     snprintf(tmp, sizeof tmp, "%s.tmp", file);
     out = fopen(tmp, "w");
     if (!out) return 0;
