@@ -136,7 +136,10 @@ namespace DalvoDex.player.core
 			if (commentUrlInfo == null) {
 				return vpos;
 			}
-			foreach (CommentShiftInfo info in commentUrlInfo.commentShiftList) {
+			// 後ろの区間(positionの大きい方)から、戻した位置がその区間に入るものを探す
+			List<CommentShiftInfo> shiftList = new List<CommentShiftInfo>(commentUrlInfo.commentShiftList);
+			shiftList.Sort(delegate(CommentShiftInfo x, CommentShiftInfo y) { return y.targetPosition.CompareTo(x.targetPosition); });
+			foreach (CommentShiftInfo info in shiftList) {
 				int original;
 				switch (info.mode) {
 					case CommentShiftMode.prevShift:
