@@ -85,16 +85,20 @@ namespace DalvoDex.Tests
             if (process == null)
             {
                 string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-                string state = TestUtil.newDir();
-                ProcessStartInfo info = new ProcessStartInfo("dotnet",
-                    "\"" + Path.Combine(root, "stubs/sites/bin/Debug/net10.0/StandIns.dll") + "\" --port " + port + " --state " + state);
+                string bin = Path.Combine(root, "stubs/sites/bin/Debug/net10.0");
+                ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(bin, "StandIns.dll") + "\" --port " + port);
                 info.UseShellExecute = false;
                 info.RedirectStandardOutput = true;
                 process = Process.Start(info);
                 process.OutputDataReceived += delegate { };
                 AppDomain.CurrentDomain.ProcessExit += delegate { try { process.Kill(); } catch { } };
                 for (int i = 0; i < 100 && !listening(); i++) System.Threading.Thread.Sleep(100);
-                Process sync = Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user " + Path.Combine(state, "ca.crt")) { UseShellExecute = false });
+                // 待ち受けている代役サーバの認証局を信頼させる
+                string ca = Path.Combine(TestUtil.newDir(), "ca.crt");
+                WebClient client = new WebClient();
+                client.Proxy = null;
+                client.DownloadFile("http://127.0.0.1:" + port + "/ca.crt", ca);
+                Process sync = Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user " + ca) { UseShellExecute = false });
                 sync.WaitForExit();
                 process.BeginOutputReadLine();
             }

@@ -2,7 +2,8 @@
 // proxy on 127.0.0.1 that the programs reach through http_proxy / https_proxy (or
 // WebRequest.DefaultWebProxy in a test). Requests for niconico hosts go to NicoSite, requests for
 // 2ch menu and board hosts go to Board2chSite. CONNECT tunnels are answered with TLS, using a
-// certificate authority made on first start (ca.crt beside the state folder) for Mono to trust.
+// certificate authority made on first start (state/ca.crt, also served at http://127.0.0.1:PORT/ca.crt)
+// for Mono to trust (cert-sync --user ca.crt).
 //
 //   dotnet StandIns.dll [--port 8089] [--state DIR] [--account MAIL] [--password PW]
 using System.Net;
@@ -151,6 +152,10 @@ public static class StandInServer
     static HttpResponseInfo Route(HttpRequestInfo req)
     {
         Console.WriteLine(req.Method + " " + req.Host + req.Path + (req.Query.Length > 0 ? "?" + req.Query : ""));
+        if (req.Path == "/ca.crt" && (req.Host == "127.0.0.1" || req.Host == "localhost"))
+        {
+            return HttpResponseInfo.Text(ca.ExportCertificatePem(), "application/x-pem-file");
+        }
         if (req.Host.EndsWith("nicovideo.jp") || req.Host.EndsWith("nimg.jp"))
         {
             return nico.Handle(req);
@@ -244,7 +249,7 @@ public static class StandInServer
         }
         using (RSA key = RSA.Create(2048))
         {
-            var request = new CertificateRequest("CN=DalvoDex Stand-in CA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest("CN=DalvoDex Stand-in CA " + Guid.NewGuid().ToString("N").Substring(0, 8), key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
             request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
             request.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(request.PublicKey, false));
