@@ -41,32 +41,55 @@ namespace DalvoDex.Tests
     }
 
     /// <summary>
-    /// モーダルのダイアログを操作する: 手順を1つずつタイマーで実行し、出てきたメッセージボックスは閉じて文言を記録する
+    /// モーダルのダイアログを操作する: 手順を1つずつタイマーで実行し、出てきたメッセージボックスは閉じて文言を記録する。
+    /// 手順がモーダルを開いても続くよう、毎回新しいタイマーを先に仕掛けてから実行する。
     /// </summary>
     public class UiScript
     {
         public List<string> messages = new List<string>();
         private Queue<Action> steps = new Queue<Action>();
-        private Timer timer = new Timer();
+        private int idleTicks = 0;
+        private static UiScript current;
 
         public UiScript(params Action[] actions)
         {
             foreach (Action a in actions) steps.Enqueue(a);
+            current = this;
+            schedule();
+        }
+
+        private void schedule()
+        {
+            Timer timer = new Timer();
             timer.Interval = 150;
             timer.Tick += delegate
             {
+                timer.Stop();
+                timer.Dispose();
+                if (current != this) return;
                 foreach (Form form in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
                 {
                     if (form.GetType().FullName.Contains("MessageBox"))
                     {
                         FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                         messages.Add(text != null ? (string)text.GetValue(form) : form.Text);
+                        schedule();
+                        foreach (Control c in form.Controls)
+                        {
+                            if (c is Button) { ((Button)c).PerformClick(); return; }
+                        }
                         form.Close();
                         return;
                     }
                 }
-                if (steps.Count > 0) steps.Dequeue()();
-                else timer.Stop();
+                if (steps.Count == 0)
+                {
+                    if (idleTicks++ < 60) schedule();
+                    return;
+                }
+                Action step = steps.Dequeue();
+                schedule();
+                step();
             };
             timer.Start();
         }

@@ -63,16 +63,27 @@ namespace DalvoDex.player
             }
 
             PlayerWindow window = new PlayerWindow(playList, commandLineInfo.playerMode == PlayerMode.group);
-            PlayerMessageWorker messageWorker = new PlayerMessageWorker(window, commandLineInfo.tcpPort);
+            createMessageWorker(window);
+            Application.Run(window);
+        }
+
+        /// <summary>
+        /// 本体からのメッセージ(終了・オプション変更)を受ける。閉じたら本体に終了を知らせる
+        /// </summary>
+        public static PlayerMessageWorker createMessageWorker(Form window)
+        {
+            MediaPlayerControl control = MediaPlayerControl.getInstance();
+            int tcpPort = control.commandLineInfo.tcpPort;
+            PlayerMessageWorker messageWorker = new PlayerMessageWorker(window, tcpPort);
             messageWorker.onPlayerEnd = delegate(PlayerEndMessage message) { window.Close(); };
-            messageWorker.onOptionModify = delegate(OptionModifyMessage message) { optionInfo.copy(message.optionInfo); };
+            messageWorker.onOptionModify = delegate(OptionModifyMessage message) { control.optionInfo.copy(message.optionInfo); };
             window.Shown += delegate { messageWorker.doStart(); };
             window.FormClosed += delegate
             {
-                new PlayerEndMessage(commandLineInfo.tcpPort).sendTcp(iniFileInfo.mainTcpPort);
+                new PlayerEndMessage(tcpPort).sendTcp(control.iniFileInfo.mainTcpPort);
                 messageWorker.doEnd();
             };
-            Application.Run(window);
+            return messageWorker;
         }
 
         /// <summary>
