@@ -75,7 +75,8 @@ namespace DalvoDex.player
             MediaPlayerControl control = MediaPlayerControl.getInstance();
             int tcpPort = control.commandLineInfo.tcpPort;
             PlayerMessageWorker messageWorker = new PlayerMessageWorker(window, tcpPort);
-            messageWorker.onPlayerEnd = delegate(PlayerEndMessage message) { window.Close(); };
+            // 閉じる処理はdoEndでワーカーの終了を待つので、ワーカーのInvokeが戻ってから閉じる
+            messageWorker.onPlayerEnd = delegate(PlayerEndMessage message) { window.BeginInvoke(new MethodInvoker(window.Close)); };
             messageWorker.onOptionModify = delegate(OptionModifyMessage message) { control.optionInfo.copy(message.optionInfo); };
             window.Shown += delegate { messageWorker.doStart(); };
             window.FormClosed += delegate
