@@ -81,12 +81,15 @@ namespace Quarivex.lib.lib2ch
       cookie2chList = new List<Cookie2chList>();
 
       Cookie2chList tempList = new Cookie2chList(Board2chType.net);
+      tempList.fileName = COOKIE_FILE_NET;
       cookie2chList.Add(tempList);
 
       tempList = new Cookie2chList(Board2chType.sc);
+      tempList.fileName = COOKIE_FILE_SC;
       cookie2chList.Add(tempList);
 
       tempList = new Cookie2chList(Board2chType.open);
+      tempList.fileName = COOKIE_FILE_OPEN;
       cookie2chList.Add(tempList);
     }
 

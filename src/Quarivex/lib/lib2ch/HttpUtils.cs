@@ -69,6 +69,8 @@ namespace Quarivex.lib.lib2ch {
 
         private CookieContainer cc = null;
         private string ETag = null;
+        // 304 で返すスレッド一覧(最後に読んだもの)
+        private string threadList = null;
         private string[] hiddenExcept = {"subject", "FROM", "mail", "bbs", "time", "key", "MESSAGE" };
 
         public Encoding docEncode { get; set; }
@@ -136,8 +138,8 @@ namespace Quarivex.lib.lib2ch {
         }
 
         /// <summary>
-        /// Returns null on any WebException, including 304 when the ETag still matches, and leaves
-        /// the status and error text in the private fields.
+        /// Returns null on any WebException but 304, for which the list last read is returned, and
+        /// leaves the status and error text in the private fields.
         /// </summary>
         public string HttpGetThreadList(string url) {
 
@@ -162,6 +164,7 @@ namespace Quarivex.lib.lib2ch {
                     this.statusCode = errorRes.StatusCode;
                     if (this.statusCode == HttpStatusCode.NotModified) {
                         // 304
+                        return this.threadList;
                     } else if (this.statusCode == HttpStatusCode.RequestedRangeNotSatisfiable) {
                         // 416(@2ch:あぼーん) 
                         this.errorMessage = "あぼーん発生によるエラー";
@@ -192,6 +195,7 @@ namespace Quarivex.lib.lib2ch {
             string ret = reader.ReadToEnd();
             reader.Close();
             st.Close();
+            this.threadList = ret;
             return ret;
         }
 

@@ -18,7 +18,7 @@ namespace Quarivex.lib.lib2ch {
         /// One dat line is name&lt;&gt;mail&lt;&gt;date ID&lt;&gt;body&lt;&gt;title. The title
         /// field is filled only on the first line of the dat.
         /// </summary>
-        private const string CONTENTS_PATTERN_LIST = "(?<articleName>.*)<>(?<mail>.*)<>(?<dateStr>.*\\s*\\d\\d:\\d\\d:\\d\\d(\\.\\d\\d)*)\\s?(ID:)?(?<id>.*)(\\sBE:(?<beId>.*))?<>(?<contents>.*)<>(?<threadTitle>.*)";
+        private const string CONTENTS_PATTERN_LIST = "(?<articleName>.*)<>(?<mail>.*)<>(?<dateStr>.*\\s*\\d\\d:\\d\\d:\\d\\d(\\.\\d\\d)*)\\s?(ID:)?(?<id>.*?)(\\sBE:(?<beId>.*))?<>(?<contents>.*)<>(?<threadTitle>.*)";
         [NonSerialized]
         private static Regex regex_contents = new Regex(CONTENTS_PATTERN_LIST);
         private const string NINPOU_MESSAGE = "忍法帖を作成しています。２分後に再度書き込んでください。";
@@ -306,14 +306,14 @@ namespace Quarivex.lib.lib2ch {
         }
 
         /// <summary>
-        /// getBbsName runs only while bbsName is null, and it also sets refererUrl. Until that
-        /// runs, write() sends a null referer.
+        /// getBbsName runs while bbsName or refererUrl is still unset (getThreadDatUrl sets only
+        /// bbsName), and it sets both.
         /// </summary>
         public Hashtable createPostParams(String title, String mail, String content, long time, String submit) {
 
             Hashtable postParams = new Hashtable();
 
-            if (this.bbsName == null) {
+            if (this.bbsName == null || this.refererUrl == null) {
                 getBbsName();
             }
             postParams.Add("bbs", this.bbsName);

@@ -129,11 +129,11 @@ namespace Quarivex.lib.log
                 try
                 {
                     logWrite(logList[0]);
-                    logList.RemoveAt(0);
                 }
                 catch (Exception)
                 {
                 }
+                logList.RemoveAt(0);
                 if (bTerminated)
                     break;
             }
