@@ -67,11 +67,11 @@ fav TCF0003 "DVDサンプル" '<Media type="1" dvddrive="D:"><Chapter name="第1
 cat > "$D/favorites/bookmark.xml" <<X
 <?xml version="1.0" encoding="utf-8" standalone="yes"?>
 <BookmarkList version="6.0">
-  <Bookmark id="TCF0001" name="実況サンプル" filename="$D/favorites/TCF0001.xml" registerDate="2024-01-02 03:04:05"/>
+  <Bookmark id="TCF0001" name="実況サンプル" filename="$D/favorites\TCF0001.xml" registerDate="2024-01-02 03:04:05"/>
   <Folder name="フォルダ">
-    <Bookmark id="TCF0002" name="ニコニコサンプル" filename="$D/favorites/TCF0002.xml" registerDate="2024-01-02 03:04:05"/>
+    <Bookmark id="TCF0002" name="ニコニコサンプル" filename="$D/favorites\TCF0002.xml" registerDate="2024-01-02 03:04:05"/>
   </Folder>
-  <Bookmark id="TCF0003" name="DVDサンプル" filename="$D/favorites/TCF0003.xml" registerDate="2024-01-02 03:04:05"/>
+  <Bookmark id="TCF0003" name="DVDサンプル" filename="$D/favorites\TCF0003.xml" registerDate="2024-01-02 03:04:05"/>
 </BookmarkList>
 X
 cat > "$D/groups/TCG0001.xml" <<X
@@ -80,6 +80,6 @@ cat > "$D/groups/TCG0001.xml" <<X
 X
 cat > "$D/groups/grouplist.xml" <<X
 <?xml version="1.0" encoding="utf-8" standalone="yes"?>
-<GroupList version="6.0"><Group id="TCG0001" name="グループサンプル" filename="$D/groups/TCG0001.xml"/></GroupList>
+<GroupList version="6.0"><Group id="TCG0001" name="グループサンプル" filename="$D/groups\TCG0001.xml"/></GroupList>
 X
 echo "sample data in $D"

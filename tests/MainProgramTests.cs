@@ -141,18 +141,17 @@ namespace DalvoDex.Tests
             FavoriteInfo old1 = control.favoriteList.getFavoriteInfo("TCF1");
             List<string> messages = new List<string>();
             SelectFavoriteDlg dlg = new SelectFavoriteDlg(control.favoriteList);
-            Assert.NotEqual(DialogResult.OK, run(dlg, messages, () => find<Button>(dlg, "btnSelect").PerformClick()));
-            Assert.Equal(new[] { "お気に入りを選択してください。" }, messages);
-
-            dlg = new SelectFavoriteDlg(control.favoriteList);
             Assert.Equal(DialogResult.OK, run(dlg, messages,
+                () => find<Button>(dlg, "btnSelect").PerformClick(),
                 () => { find<ListView>(dlg, "lstFavorite").Items[0].Selected = true; find<Button>(dlg, "btnSelect").PerformClick(); }));
+            Assert.Equal(new[] { "お気に入りを選択してください。" }, messages);
             Assert.Same(old1, Assert.Single(dlg.selectFavoriteList));
 
             File.Delete(old1.favoriteFileName);
             dlg = new SelectFavoriteDlg(control.favoriteList);
-            Assert.NotEqual(DialogResult.OK, run(dlg, messages,
-                () => { find<ListView>(dlg, "lstFavorite").Items[0].Selected = true; find<Button>(dlg, "btnSelect").PerformClick(); }));
+            Assert.Equal(DialogResult.Cancel, run(dlg, messages,
+                () => { find<ListView>(dlg, "lstFavorite").Items[0].Selected = true; find<Button>(dlg, "btnSelect").PerformClick(); },
+                () => dlg.Close()));
             Assert.Equal("お気に入り（名前：Old1）は選択できません。", messages[1]);
         }
 
@@ -168,34 +167,25 @@ namespace DalvoDex.Tests
 
             List<string> messages = new List<string>();
             SelectHistoryList select = new SelectHistoryList(histories, null);
-            Assert.NotEqual(DialogResult.OK, run(select, messages, () => find<Button>(select, "btnOK").PerformClick()));
-            select = new SelectHistoryList(histories, null);
-            Assert.NotEqual(DialogResult.OK, run(select, messages, () =>
-            {
-                TreeView tree = find<TreeView>(select, "treeViewHistory");
-                tree.Nodes[0].Checked = true;
-                tree.Nodes[1].Checked = true;
-                find<Button>(select, "btnOK").PerformClick();
-            }));
-            select = new SelectHistoryList(histories, null);
-            Assert.Equal(DialogResult.OK, run(select, messages, () =>
-            {
-                find<TreeView>(select, "treeViewHistory").Nodes[0].Checked = true;
-                find<Button>(select, "btnOK").PerformClick();
-            }));
+            TreeView tree = find<TreeView>(select, "treeViewHistory");
+            Button ok = find<Button>(select, "btnOK");
+            Assert.Equal(DialogResult.OK, run(select, messages,
+                () => ok.PerformClick(),
+                () => { tree.Nodes[0].Checked = true; tree.Nodes[1].Checked = true; ok.PerformClick(); },
+                () => { tree.Nodes[1].Checked = false; ok.PerformClick(); }));
             Assert.Equal(new[] { "実況履歴を選択してください。", "複数選択することはできません。" }, messages);
             Assert.Same(first, select.selectHistory);
 
             first.ngList.Add(new NGInfo { ngType = NGInfoType.id, text = "ab" });
             messages.Clear();
             EditHistoryDlg edit = new EditHistoryDlg(first);
-            Assert.NotEqual(DialogResult.OK, run(edit, messages, () => { find<TextBox>(edit, "txtRealiveName").Text = " "; find<Button>(edit, "btnOk").PerformClick(); }));
-            edit = new EditHistoryDlg(first);
+            NGBox box = null;
             Assert.Equal(DialogResult.OK, run(edit, messages,
+                () => { find<TextBox>(edit, "txtRealiveName").Text = " "; find<Button>(edit, "btnOk").PerformClick(); },
                 () => find<Button>(edit, "btnNGAdd").PerformClick(),
-                () => { NGBox box = (NGBox)Application.OpenForms["NGBox"]; find<ComboBox>(box, "cmbNGType").SelectedIndex = 1; find<Button>(box, "btnOk").PerformClick(); },
-                () => find<Button>(edit, "btnNGAdd").PerformClick(),
-                () => { NGBox box = (NGBox)Application.OpenForms["NGBox"]; find<ComboBox>(box, "cmbNGType").SelectedIndex = 0; find<TextBox>(box, "txtNGText").Text = "ab"; find<Button>(box, "btnOk").PerformClick(); },
+                () => { box = (NGBox)Application.OpenForms["NGBox"]; find<ComboBox>(box, "cmbNGType").SelectedIndex = 1; find<Button>(box, "btnOk").PerformClick(); },
+                () => { find<ComboBox>(box, "cmbNGType").SelectedIndex = 0; find<TextBox>(box, "txtNGText").Text = "ab"; find<Button>(box, "btnOk").PerformClick(); },
+                () => box.Close(),
                 () => { find<ListView>(edit, "lstNGList").Items[2].Selected = true; find<Button>(edit, "btnNGEdit").PerformClick(); },
                 () => find<Button>((NGBox)Application.OpenForms["NGBox"], "btnOk").PerformClick(),
                 () => { find<TextBox>(edit, "txtRealiveName").Text = "Edited"; find<Button>(edit, "btnOk").PerformClick(); }));

@@ -114,8 +114,8 @@ namespace DalvoDex.Tests
             dvd.loadFromFile();
 
             DVDDlg dlg = new DVDDlg(dvd.playMediaInfo.trackList);
-            UiScript ui = new UiScript(() => find<Button>(dlg, "btnOk").PerformClick());
-            Assert.NotEqual(DialogResult.OK, dlg.ShowDialog());
+            UiScript ui = new UiScript(() => find<Button>(dlg, "btnOk").PerformClick(), () => dlg.Close());
+            Assert.Equal(DialogResult.Cancel, dlg.ShowDialog());
             Assert.Equal(new[] { "コメント対象のトラックを選択してください。" }, ui.messages);
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, mainPort);

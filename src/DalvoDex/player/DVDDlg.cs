@@ -37,7 +37,8 @@ namespace DalvoDex.player
         }
         void BtnOkClick(object sender, EventArgs e)
         {
-            // Setting DialogResult to None keeps the dialog open when no track is checked.
+            // The dialog stays open when no track is checked; OK is set only at the end (the button
+            // carries no DialogResult, which Mono would act on before this check).
             if (this.lstDVDTrack.CheckedIndices.Count == 0)
             {
                 MessageDlgUtil.ShowErrorMessage(this, "コメント対象のトラックを選択してください。");
@@ -55,6 +56,7 @@ namespace DalvoDex.player
                 else
                     info.commentTarget = false;
             }
+            this.DialogResult = DialogResult.OK;
         }
 
     }

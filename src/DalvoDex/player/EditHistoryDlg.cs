@@ -77,7 +77,8 @@ namespace DalvoDex.player
             if (msg != null)
             {
                 MessageDlgUtil.ShowErrorMessage(this, msg, this.Text);
-                // Setting None keeps the dialog open even though btnOk's DialogResult is OK.
+                // btnOk carries no DialogResult (Mono acts on it before this check), so the
+                // dialog stays open; OK is set below once the input passes.
                 this.DialogResult = DialogResult.None;
                 return;
             }
@@ -207,7 +208,6 @@ namespace DalvoDex.player
             // 
             // btnOk
             // 
-            this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnOk.Location = new System.Drawing.Point(102, 384);
             this.btnOk.Name = "btnOk";
             this.btnOk.Size = new System.Drawing.Size(109, 28);

@@ -162,6 +162,7 @@ namespace DalvoDex.player
       // NG情報を設定
       setBoxInfo();
 
+      this.DialogResult = DialogResult.OK;
       return;
     }
   }

@@ -158,8 +158,8 @@ namespace DalvoDex.player
 
         void btnSelect_Click(object sender, EventArgs e)
         {
-            // Setting DialogResult to None cancels the OK result the button is bound to, so the
-            // dialog stays open.
+            // The dialog closes with OK only after every check passes; the button carries no
+            // DialogResult, which Mono would act on before the checks.
             if (lstFavorite.SelectedItems.Count == 0)
             {
                 MessageDlgUtil.ShowErrorMessage(this, "お気に入りを選択してください。");
@@ -182,6 +182,7 @@ namespace DalvoDex.player
                 }
                 this.selectFavoriteList.Add(fInfo);
             }
+            this.DialogResult = System.Windows.Forms.DialogResult.OK;
         }
 
         #region Windows フォーム デザイナで生成されたコード
@@ -286,7 +287,6 @@ namespace DalvoDex.player
             // 
             // btnSelect
             // 
-            this.btnSelect.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnSelect.Location = new System.Drawing.Point(183, 11);
             this.btnSelect.Name = "btnSelect";
             this.btnSelect.Size = new System.Drawing.Size(115, 32);

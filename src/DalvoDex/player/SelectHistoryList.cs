@@ -193,6 +193,7 @@ namespace DalvoDex.player
                 DialogResult = DialogResult.None;
                 return;
             }
+            DialogResult = DialogResult.OK;
         }
 
         protected override void Dispose(bool disposing)
@@ -262,7 +263,6 @@ namespace DalvoDex.player
             // 
             // btnOK
             // 
-            this.btnOK.DialogResult = DialogResult.OK;
             this.btnOK.Location = new Point(154, 13);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new Size(97, 32);
