@@ -129,7 +129,7 @@ namespace DalvoDex.player
                 portal.getNewComment(portal.commentGetCount);
                 foreach (nicoComment comment in portal.updateList)
                 {
-                    comment.init(DalvoDexUtils.getCommentColor(favoriteInfo.commentColor != null ? favoriteInfo.commentColor : MediaPlayerControl.getInstance().optionInfo.commentColor));
+                    comment.init(DalvoDexUtils.getCommentColor(portal.commentColor));
                     portal.shiftCommentVPos(comment);
                     MediaPlayerMain.checkComment(favoriteInfo, penaltyOutLogic, comment);
                     comments.Add(comment);

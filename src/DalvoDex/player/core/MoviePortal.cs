@@ -28,7 +28,8 @@ namespace DalvoDex.player.core
 		protected OptionInfo optionInfo;
 		protected FavoriteInfo favoriteInfo;
 		protected Control _parent;
-		protected string commentColor;
+		/// <summary> コメントの既定色(お気に入りの色、なければオプションの色) </summary>
+		public string commentColor;
 
 		public bool isLogin;
 		public CommentUrlInfo commentUrlInfo;
