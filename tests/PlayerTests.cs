@@ -98,6 +98,18 @@ namespace DalvoDex.Tests
             Assert.Equal(2, portal.beforeList.Count);
             Assert.False(portal.beforeList[0].ngFlag);
             Assert.True(portal.beforeList[1].ngFlag);
+
+            // 新しい順のログでも、NGが上限に達した後の書き込みが外される
+            OptionInfo option = MediaPlayerControl.getInstance().optionInfo;
+            option.penaltyOutOption.isCountFilter = true;
+            option.penaltyOutOption.countFilter = new PenaltyOut { type = PenaltyOutType.countfilter, limitCount = 2 };
+            FavoriteInfo newestFirst = new FavoriteInfo(list, "New", new PlayMediaInfo(""), "white") { isPenaltyOutUsed = true };
+            newestFirst.portalList.Add(new CommentUrlInfo { commentMediaType = CommentMediaType.realiveHistory, commentCount = 1000,
+                realiveHistory = PortalTests.loadHistory(TestUtil.newDir(), "2ch", "dat", "b.dat",
+                    "n<><>2024/01/01(月) 12:05:00.00 ID:s1<>five<>\nn<><>2024/01/01(月) 12:04:00.00 ID:s1<>four<>\n"
+                    + "n<><>2024/01/01(月) 12:02:00.00 ID:s1<>NG two<>\nn<><>2024/01/01(月) 12:01:00.00 ID:s1<>NG one<>\n") });
+            portal = Assert.Single(MediaPlayerMain.loadComments(newestFirst, null, new PenaltyOutLogic(newestFirst, option)));
+            Assert.Equal(new[] { true, true, true, true }, portal.beforeList.ConvertAll(c => c.ngFlag));
         }
 
         static T find<T>(Control parent, string name) where T : Control

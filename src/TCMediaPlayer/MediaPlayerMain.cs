@@ -215,7 +215,8 @@ namespace DalvoDex.player
                     throw new Exception("ログインできませんでした。(" + commentUrlInfo.commentUrl + ")");
                 }
                 portal.loadLocalComment(commentUrlInfo, favoriteInfo, commentUrlInfo.commentCount);
-                foreach (nicoComment comment in portal.comList)
+                // ペナルティ外出しは表示する順(vpos順)に数える
+                foreach (nicoComment comment in portal.beforeList)
                 {
                     checkComment(favoriteInfo, penaltyOutLogic, comment);
                 }
