@@ -113,6 +113,8 @@ namespace DalvoDex.Tests
                 info.UseShellExecute = false;
                 info.RedirectStandardOutput = true;
                 process = Process.Start(info);
+                // .ci/run はこのidのプロセスだけを止める
+                File.WriteAllText(Path.Combine(root, "tests/bin/standin.pid"), process.Id.ToString());
                 process.OutputDataReceived += delegate { };
                 AppDomain.CurrentDomain.ProcessExit += delegate { try { process.Kill(); } catch { } };
                 for (int i = 0; i < 100 && !listening(); i++) System.Threading.Thread.Sleep(100);
