@@ -44,7 +44,7 @@ namespace DalvoDex.player
             List<FavoriteInfo> playList = null;
             try
             {
-                favoriteList.loadFromFile(optionInfo.favoritePath != null ? optionInfo.favoritePath : DalvoDexUtils.getDefaultFavoritePath());
+                favoriteList.loadFromFile(DalvoDexUtils.getFavoritePath(optionInfo));
                 MediaPlayerControl.initialize(optionInfo, iniFileInfo, commandLineInfo, favoriteList);
                 playList = createPlayList(commandLineInfo);
             }
@@ -178,7 +178,7 @@ namespace DalvoDex.player
             }
             else
             {
-                favoriteInfo.saveToFile(control.optionInfo.favoritePath != null ? control.optionInfo.favoritePath : DalvoDexUtils.getDefaultFavoritePath());
+                favoriteInfo.saveToFile(DalvoDexUtils.getFavoritePath(control.optionInfo));
             }
             FavoriteModifyMessage message = new FavoriteModifyMessage(control.commandLineInfo.tcpPort);
             message.favoriteId = favoriteInfo.favoriteId;

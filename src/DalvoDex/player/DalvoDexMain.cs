@@ -90,7 +90,7 @@ namespace DalvoDex.player
             });
 
             string startupPath = DalvoDexUtils.getStartupPath();
-            string favoritePath = optionInfo.favoritePath != null ? optionInfo.favoritePath : DalvoDexUtils.getDefaultFavoritePath();
+            string favoritePath = DalvoDexUtils.getFavoritePath(optionInfo);
             FavoriteList2 favoriteList = new FavoriteList2();
             tryLoad(delegate
             {

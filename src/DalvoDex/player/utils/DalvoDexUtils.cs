@@ -5,6 +5,8 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Diagnostics;
 
+using DalvoDex.player.data;
+
 namespace DalvoDex.player.utils
 {
 	/// <summary>
@@ -90,6 +92,10 @@ namespace DalvoDex.player.utils
 		//デフォルトお気に入り保存用フォルダパス取得
 		public static string getDefaultFavoritePath(){
 			return playerPath + @"\" + DEFAULT_FAVORITE_PATH;
+		}
+		//お気に入り保存用フォルダパス取得(オプションになければデフォルト)
+		public static string getFavoritePath(OptionInfo optionInfo){
+			return optionInfo.favoritePath != null ? optionInfo.favoritePath : getDefaultFavoritePath();
 		}
 		//デフォルトグループファイル保存用フォルダパス取得
 		public static string getDefaultGroupPath(){
