@@ -56,10 +56,13 @@ namespace DalvoDex.Tests
             option.saveToFile();
             Assert.NotNull(option.trialCode);
 
+            // パスワードは平文では保存されない
+            Assert.DoesNotContain("password=\"p\"", File.ReadAllText(Path.Combine(DalvoDexUtils.getStartupPath(), "playeroption.xml")));
             OptionInfo loaded = new OptionInfo();
             loaded.loadFromFile();
             Assert.True(loaded.isLoadFile);
             Assert.Equal("a@b", loaded.nicoOption.accountName);
+            Assert.Equal("p", loaded.nicoOption.password);
             Assert.Equal("red", loaded.commentColor);
             Assert.Equal(option.commentPath, loaded.commentPath);
             Assert.Equal(LoadCommentMode.local, loaded.commentMode);
@@ -134,6 +137,7 @@ namespace DalvoDex.Tests
 
             FavoriteInfo url = new FavoriteInfo(list, "Fav1", new PlayMediaInfo("/m/movie.mp4"), "red");
             url.favoriteId = IdUtils.makeFavoriteId();
+            url.registerDate = new DateTime(2024, 1, 2, 3, 4, 5);
             url.isPenaltyOutUsed = true;
             url.ngList.add(new DalvoDex.overlay.data.NGInfo { ngType = NGInfoType.id, text = "x", isRegExp = true });
             CommentUrlInfo urlSource = new CommentUrlInfo { commentUrl = "http://www.nicovideo.jp/watch/sm9", commentCount = 500, isPostCommentRange = true };
@@ -155,16 +159,21 @@ namespace DalvoDex.Tests
 
             url.saveToFile(favDir);
             dvd.saveToFile(favDir);
-            list.saveToFile(favDir);
-
             FavoriteList2 loaded = new FavoriteList2();
-            loaded.loadFromFile(favDir);
+            FavoriteInfo url2 = null;
+            // 保存した版数と登録日時は、小数点や時刻の区切りが違うカルチャでも読み戻せる
+            TestUtil.inCommaCulture(delegate
+            {
+                list.saveToFile(favDir);
+                loaded.loadFromFile(favDir);
+                url2 = loaded.getFavoriteInfo(url.favoriteId);
+                Assert.Equal(url.registerDate, url2.registerDate);
+                url2.loadFromFile();
+            });
             Assert.Equal(2, loaded.itemlist.Count);
             Assert.Equal(FavoriteType.folder, loaded.itemlist[1].favoriteType);
-            FavoriteInfo url2 = loaded.getFavoriteInfo(url.favoriteId);
             FavoriteInfo dvd2 = loaded.getFavoriteInfo(dvd.favoriteId);
             Assert.Same(loaded.itemlist[1], dvd2.parent);
-            url2.loadFromFile();
             loaded.itemlist[1].loadFolder();
 
             Assert.Equal("red", url2.commentColor);
@@ -227,8 +236,15 @@ namespace DalvoDex.Tests
             Assert.Same(inner, list.getFavoriteInfo(inner.favoriteId));
             Assert.True(inner.isParentFolder(folder));
 
+            inner.ngList.add(new DalvoDex.overlay.data.NGInfo { ngType = NGInfoType.id, text = "x" });
+            inner.isPenaltyOutUsed = true;
+            inner.graphViewOption = new DalvoDex.player.data.GraphViewOption { sumGraphColor = "cyan" };
             FavoriteInfo copy = folder.clone();
             Assert.NotEqual(inner.favoriteId, copy.favorList[0].favoriteId);
+            // 貼り付けた複製もNGリスト・ペナルティ外出し・グラフの設定を持つ
+            Assert.Equal("x", copy.favorList[0].ngList.itemlist[0].text);
+            Assert.True(copy.favorList[0].isPenaltyOutUsed);
+            Assert.Equal("cyan", copy.favorList[0].graphViewOption.sumGraphColor);
 
             list.cut(c);
             folder.add(c);
@@ -287,13 +303,13 @@ namespace DalvoDex.Tests
             TestUtil.write(startup, "grouplist.xml", "<?xml version=\"1.0\" encoding=\"utf-8\"?><grouplist version=\"5.0\">"
                 + "<group id=\"TCG1\" name=\"G1\"><favorite id=\"TCF2\"/><favorite id=\"TCF1\"/></group></grouplist>");
             ContinuousGroupList2 old = new ContinuousGroupList2(favorites);
-            old.loadFromFile();
+            TestUtil.inCommaCulture(old.loadFromFile);
             Assert.Single(old.groupList);
             old.oldImport(groupDir);
             old.saveToFile(groupDir);
 
             ContinuousGroupList2 loaded = new ContinuousGroupList2(favorites);
-            loaded.loadFromFile(groupDir);
+            TestUtil.inCommaCulture(() => loaded.loadFromFile(groupDir));
             ContinuousGroupInfo group = loaded.groupList[0];
             group.loadFromFile();
             Assert.Equal("G1", group.groupName);
@@ -328,7 +344,7 @@ namespace DalvoDex.Tests
                 + "<history id=\"H2\" name=\"Tw\" filename=\"" + tw + "\" type=\"normal\"/><category name=\"C\"><category name=\"D\"/>"
                 + "<history id=\"H3\" name=\"Jk\" filename=\"" + jk + "\" type=\"normal\"/></category></historylist>");
             RealiveHistoryList2 list = new RealiveHistoryList2(new OptionInfo());
-            list.loadFromFile4(index);
+            TestUtil.inCommaCulture(() => list.loadFromFile4(index));
             Assert.Equal(2, list.historyList.Count);
             Assert.Equal(2, list.historyCount());
             RealiveHistory twitter = list["H2"];
@@ -369,10 +385,16 @@ namespace DalvoDex.Tests
                 + "<live start=\"2024/01/01 12:00:00\" end=\"2024/01/01 13:00:00\"/><filelist filetype=\"dat\"><file index=\"1\" name=\"" + h2ch.historyFileName + "\"/></filelist></history>"
                 + "</category></historylist>");
             RealiveHistoryList legacyList = new RealiveHistoryList(new OptionInfo());
-            legacyList.loadFromFile(legacy);
+            TestUtil.inCommaCulture(() => legacyList.loadFromFile(legacy));
             RealiveHistory legacyHistory = legacyList.historyList[0].childs[0];
             Assert.Equal("Legacy", legacyHistory.realiveInfo.RealiveName);
             Assert.Equal(Board2chType.open, legacyHistory.realiveInfo.liveMedia.boardType);
+
+            // 版数のない(版1の)一覧は新形式として読まず、旧形式の読み込みに回す
+            RealiveHistoryList2 v1 = new RealiveHistoryList2(new OptionInfo());
+            v1.loadFromFile4(TestUtil.write(dir, "v1.xml", File.ReadAllText(legacy).Replace(" version=\"4.0\"", "")));
+            Assert.Empty(v1.historyList);
+            Assert.True(v1.FileVersion < RealiveHistoryList2.newformat_version);
         }
     }
 }

@@ -76,6 +76,7 @@ namespace DalvoDex.Tests
             Assert.Equal(Color.Red.ToArgb(), DalvoDexUtils.getCommentColor("red").ToArgb());
             Assert.Equal(Color.FromArgb(7, 7, 7).ToArgb(), DalvoDexUtils.getCommentColor("black").ToArgb());
             Assert.Equal(Color.FromArgb(0x12, 0x34, 0x56).ToArgb(), DalvoDexUtils.getCommentColor("#123456").ToArgb());
+            Assert.Equal(Color.FromArgb(0xff, 0x00, 0x33).ToArgb(), DalvoDexUtils.getCommentColor("#f03").ToArgb());
             Assert.Equal(Color.White.ToArgb(), DalvoDexUtils.getCommentColor("gold").ToArgb());
             Assert.ThrowsAny<Exception>(() => DalvoDexUtils.colorFromStr("red"));
 

@@ -175,6 +175,11 @@ namespace DalvoDex.Tests
                 () => { tree.Nodes[1].Checked = false; ok.PerformClick(); }));
             Assert.Equal(new[] { "実況履歴を選択してください。", "複数選択することはできません。" }, messages);
             Assert.Same(first, select.selectHistory);
+            // 実況履歴の一覧がなくても開ける
+            SelectHistoryList none = new SelectHistoryList(null, null);
+            none.Show();
+            Assert.Empty(find<TreeView>(none, "treeViewHistory").Nodes);
+            none.Close();
 
             first.ngList.Add(new NGInfo { ngType = NGInfoType.id, text = "ab" });
             messages.Clear();

@@ -122,6 +122,14 @@ namespace DalvoDex.Tests
             Assert.Equal("posted <text>", posted.comment);
             Assert.Equal(1400, posted.vpos);
             Assert.Equal(2, Directory.GetFiles(option.commentPath, "1340000001_update_*.xml").Length);
+
+            // コメントのないスレッド(last_resなし)の新着
+            niconico empty = new niconico(option, null, null);
+            empty.login(null);
+            empty.loadComment(new CommentUrlInfo { commentUrl = "http://www.nicovideo.jp/watch/sm10" }, 100);
+            Assert.Empty(empty.comList);
+            empty.getNewComment(100);
+            Assert.Empty(empty.updateList);
         }
     }
 }

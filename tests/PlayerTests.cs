@@ -178,6 +178,11 @@ namespace DalvoDex.Tests
             for (int i = 0; i < 200 && MediaPlayerControl.getInstance().optionInfo.commentColor != "purple"; i++) { Application.DoEvents(); Thread.Sleep(25); }
             Assert.Equal("purple", MediaPlayerControl.getInstance().optionInfo.commentColor);
 
+            // このプログラムのものでない型のメッセージは受け取らない
+            new ForeignEndMessage(mainPort).sendTcp(playerPort);
+            for (int i = 0; i < 40; i++) { Application.DoEvents(); Thread.Sleep(25); }
+            Assert.False(closed);
+
             new PlayerEndMessage(mainPort).sendTcp(playerPort);
             for (int i = 0; i < 200 && !closed; i++) { Application.DoEvents(); Thread.Sleep(25); }
             Assert.True(closed);
@@ -187,6 +192,12 @@ namespace DalvoDex.Tests
                 Assert.Equal(playerPort, end.sourceTcpPort);
             }
             listener.Stop();
+        }
+
+        [Serializable]
+        class ForeignEndMessage : PlayerEndMessage
+        {
+            public ForeignEndMessage(int sourceTcpPort) : base(sourceTcpPort) { }
         }
     }
 }

@@ -68,8 +68,9 @@ namespace DalvoDex.Tests
                 + "n<><>2024/01/01(月) 12:00:30.50 ID:late<>second<>\n"
                 + "n<>red<>2024/01/01(月) 12:00:05.12 ID:abcd<>first<>\n"
                 + "n<><>2024/01/01(月) 12:01:00.00 ID:bad<>ng by id<>\n"
-                + "n<><>2024/01/01(月) 12:01:10.00 ID:ok<>this is spam<>\n"));
-            assertComments(dat, "first", "second");
+                + "n<><>2024/01/01(月) 12:01:10.00 ID:ok<>this is spam<>\n"
+                + "n<><>2024/01/01 12:00:40.00 ID:plain<>no weekday<>\n"));
+            assertComments(dat, "first", "second", "no weekday");
             Assert.Equal(512 + 100, dat.beforeList[0].vpos);
             Assert.Equal("red", dat.beforeList[0].mail);
             Assert.Equal(System.Drawing.Color.Red.ToArgb(), dat.beforeList[0].color.ToArgb());
@@ -159,6 +160,12 @@ namespace DalvoDex.Tests
             NicoLiveComment live = new NicoLiveComment { comment = "live", userId = "u9", mail = "184 shita" };
             Assert.True(NGUtils.ngCheckNicoJk(live, new NGInfo { ngType = NGInfoType.command, text = "shita" }));
             Assert.False(NGUtils.ngCheckNicoJk(live, new NGInfo { ngType = NGInfoType.id, text = "u8" }));
+            // mailの無い書き込み・コメントには正規表現のコマンド設定も当たらない
+            NGInfo commandRegex = new NGInfo { ngType = NGInfoType.command, text = "b.g", isRegExp = true };
+            article.mail = null;
+            live.mail = null;
+            Assert.False(NGUtils.ngCheck2ch(article, commandRegex));
+            Assert.False(NGUtils.ngCheckNicoJk(live, commandRegex));
         }
 
         [Fact]
@@ -191,6 +198,12 @@ namespace DalvoDex.Tests
             Assert.True(third.ngFlag);
             Assert.Equal(2, logic.ngCount);
             Assert.False(logic.checkCommentNGCheck(chat("quiet", "small", "5")));
+
+            // idの無いコメントは正規表現のid設定に当たらない
+            option.ngList.add(new NGInfo { ngType = NGInfoType.id, text = "^x", isRegExp = true });
+            nicoComment noId = chat("", "", "6");
+            noId.user_id = null;
+            Assert.False(logic.checkCommentNGCheck(noId));
         }
 
         [Fact]

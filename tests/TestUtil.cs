@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -30,6 +31,25 @@ namespace DalvoDex.Tests
             typeof(DalvoDexUtils).GetField("execPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, dir);
             typeof(DalvoDexUtils).GetField("playerPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, dir);
             return dir;
+        }
+
+        /// <summary>小数点がカンマ、時刻の区切りがピリオドのカルチャで実行する</summary>
+        public static void inCommaCulture(Action action)
+        {
+            CultureInfo saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NumberDecimalSeparator = ",";
+            culture.NumberFormat.NumberGroupSeparator = " ";
+            culture.DateTimeFormat.TimeSeparator = ".";
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
         }
 
         public static string write(string dir, string name, string text)

@@ -228,7 +228,8 @@ public class NicoSite
         }
         var result = new XElement("packet",
             new XElement("thread", new XAttribute("resultcode", "0"), new XAttribute("thread", video.Thread),
-                new XAttribute("last_res", LastRes(video)), new XAttribute("ticket", video.Ticket),
+                // a thread with no comments has no last_res
+                video.Chats.Count == 0 ? null : new XAttribute("last_res", LastRes(video)), new XAttribute("ticket", video.Ticket),
                 new XAttribute("revision", "1"), new XAttribute("server_time", DateTimeOffset.UtcNow.ToUnixTimeSeconds())),
             new XElement("view_counter", new XAttribute("video", video.Views), new XAttribute("id", video.Id), new XAttribute("mylist", video.Mylist)));
         foreach (Chat chat in video.Chats.OrderBy(c => c.No).Skip(Math.Max(0, video.Chats.Count - count)))

@@ -396,6 +396,7 @@ namespace DalvoDex.player
                 }
                 item.Tag = box.ngInfo;
             }
+            box.Dispose();
 
 
         }
@@ -445,6 +446,7 @@ namespace DalvoDex.player
                 }
                 item.Tag = box.ngInfo;
             }
+            box.Dispose();
         }
 
         private void btnNGDelete_Click(object sender, EventArgs e)

@@ -121,7 +121,7 @@ namespace DalvoDex.player
             TreeNode node;
             RealiveHistory history;
 
-            for (int i = 0; historyList.historyList != null && i < historyList.historyList.Count; i++)
+            for (int i = 0; historyList != null && historyList.historyList != null && i < historyList.historyList.Count; i++)
             {
                 history = historyList.historyList[i];
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -446,9 +447,9 @@ namespace DalvoDex.overlay.data
                             tmpValue = reader.GetAttribute("version");
                             if (tmpValue != null && tmpValue.Length > 0)
                             {
-                                // decimal.Parse uses the current culture. A bad value throws here
-                                // and ends the load.
-                                fileVersion = decimal.Parse(tmpValue);
+                                // Read with the invariant culture's decimal point. A bad value
+                                // throws here and ends the load.
+                                fileVersion = decimal.Parse(tmpValue, CultureInfo.InvariantCulture);
                                 if (fileVersion > file_version)
                                 {
                                     throw new Exception("未サポート実況履歴ファイル");

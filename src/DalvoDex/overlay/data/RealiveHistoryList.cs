@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -222,11 +223,11 @@ namespace DalvoDex.overlay.data
 
                                 if (strWork != null && strWork.Length > 0)
                                 {
-                                    // decimal.Parse uses the current culture, so "3.5" depends on
-                                    // the decimal separator of that culture. A parse failure
+                                    // The version is fixed text such as "3.5", so it is read with
+                                    // the invariant culture's decimal point. A parse failure
                                     // surfaces as the FormatException itself, not as a message
                                     // from this method.
-                                    this.FileVersion = decimal.Parse(strWork);
+                                    this.FileVersion = decimal.Parse(strWork, CultureInfo.InvariantCulture);
 
                                     // Files written by a newer format than this reader supports
                                     // are refused rather than partly read.

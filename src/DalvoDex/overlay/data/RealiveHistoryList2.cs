@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using System.IO;
@@ -78,10 +79,10 @@ namespace DalvoDex.overlay.data
                                 attribute = XMLReader.GetAttribute("version");
                                 if (attribute != null && attribute.Length > 0)
                                 {
-                                    FileVersion = decimal.Parse(attribute);
+                                    FileVersion = decimal.Parse(attribute, CultureInfo.InvariantCulture);
                                     // A version newer than file_version is rejected. A version
                                     // older than newformat_version ends the load with historyList
-                                    // untouched, and a missing attribute counts as version 1.
+                                    // untouched, and so does a missing attribute (version 1).
                                     if (FileVersion > file_version)
                                     {
                                         throw new Exception("未サポート実況履歴ファイル");
@@ -94,6 +95,7 @@ namespace DalvoDex.overlay.data
                                 else
                                 {
                                     FileVersion = file_version_1;
+                                    return;
                                 }
                             }
                             else if (XMLReader.LocalName.Equals("category"))

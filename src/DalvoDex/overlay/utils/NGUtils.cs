@@ -51,21 +51,20 @@ namespace DalvoDex.overlay.utils
 				if(ngInfo.regex == null){
 					ngInfo.regex = new Regex(ngInfo.text);
 				}
-				// Regex branches do no null check, unlike the substring branches below, so a null
-				// field reaches IsMatch.
+				// A null field never matches, as in the substring branches below.
 				switch(ngInfo.ngType){
 					case NGInfoType.comment:
-						if(ngInfo.regex.IsMatch(articleInfo.contents)){
+						if(articleInfo.contents != null && ngInfo.regex.IsMatch(articleInfo.contents)){
 							result = true;
 						}
 						break;
 					case NGInfoType.id:
-						if(ngInfo.regex.IsMatch(articleInfo.id)){
+						if(articleInfo.id != null && ngInfo.regex.IsMatch(articleInfo.id)){
 							result = true;
 						}
 						break;
 					case NGInfoType.command:
-						if(ngInfo.regex.IsMatch(articleInfo.mail)){
+						if(articleInfo.mail != null && ngInfo.regex.IsMatch(articleInfo.mail)){
 							result = true;
 						}
 						break;
@@ -204,7 +203,7 @@ namespace DalvoDex.overlay.utils
 						}
 						break;
 					case NGInfoType.command:
-						if(ngInfo.regex.IsMatch(comment.mail)){
+						if(comment.mail != null && ngInfo.regex.IsMatch(comment.mail)){
 							result = true;
 						}
 						break;
@@ -239,7 +238,8 @@ namespace DalvoDex.overlay.utils
 			bool result = false;
 			foreach(NGInfo ngInfo in realiveHistory.ngList){
 				if(ngInfo.isRegExp){
-					if(ngInfo.ngType != NGInfoType.id){
+					// An empty or null pattern never matches, as in the per-comment checks.
+					if(ngInfo.ngType != NGInfoType.id || ngInfo.text == null || ngInfo.text.Length == 0){
 						continue;
 					}
 					if(ngInfo.regex == null){

@@ -221,7 +221,7 @@ namespace DalvoDex.player.core
 					if (ng.isRegExp)
 					{
 						if (ng.regex == null) { ng.regex = new System.Text.RegularExpressions.Regex(ng.text); }
-						if (!ng.regex.IsMatch(id)) continue;
+						if (id == null || !ng.regex.IsMatch(id)) continue;
 						ret = true;
 						break;
 					}
@@ -244,7 +244,7 @@ namespace DalvoDex.player.core
 						if (ng.isRegExp)
 						{
 							if (ng.regex == null) { ng.regex = new System.Text.RegularExpressions.Regex(ng.text); }
-							if (!ng.regex.IsMatch(id)) continue;
+							if (id == null || !ng.regex.IsMatch(id)) continue;
 							ret = true;
 							break;
 						}

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using DalvoDex.player.message;
@@ -92,20 +93,28 @@ namespace DalvoDex.player.core
 					int cnt = this.messageList.Count;
 					while (cnt > 0)
 					{
+						// 受信スレッドも同じリストに追加するので、取り出しと削除はロックして行う
+						PlayerMessage message;
+						lock (this.messageList)
+						{
+							message = this.messageList[0];
+						}
 						try
 						{
 							// メッセージ取り出しと削除
-							PlayerMessage message = this.messageList[0];
 							runMessage(message);
 						}
 						catch
 						{
 							// エラーはエラーリストに格納する
-							this.errorMessageList.Add(this.messageList[0]);
+							this.errorMessageList.Add(message);
 						}
 						finally
 						{
-							this.messageList.RemoveAt(0);
+							lock (this.messageList)
+							{
+								this.messageList.RemoveAt(0);
+							}
 							cnt--;
 						}
 					}
@@ -152,8 +161,12 @@ namespace DalvoDex.player.core
 					ms.Seek(0, SeekOrigin.Begin);
 
 					BinaryFormatter f = new BinaryFormatter();
+					f.Binder = new MessageBinder();
 					PlayerMessage message = (PlayerMessage)f.Deserialize(ms);
-					this.messageList.Add(message);
+					lock (this.messageList)
+					{
+						this.messageList.Add(message);
+					}
 				}
 				catch (Exception)
 				{
@@ -317,7 +330,48 @@ namespace DalvoDex.player.core
 		/// <param name="message">メッセージ情報</param>
 		public void add(PlayerMessage message)
 		{
-			this.messageList.Add(message);
+			lock (this.messageList)
+			{
+				this.messageList.Add(message);
+			}
+		}
+
+		/// <summary>
+		/// 受信データから作る型を、このプログラムの型(メッセージとその中身)と、その値・配列・Listに限る
+		/// </summary>
+		private class MessageBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				if (type == null || !isAllowed(type))
+				{
+					throw new SerializationException("受信できない型です。(" + typeName + ")");
+				}
+				return type;
+			}
+
+			private static bool isAllowed(Type type)
+			{
+				if (type.IsArray)
+				{
+					return isAllowed(type.GetElementType());
+				}
+				if (type.IsGenericType)
+				{
+					if (type.GetGenericTypeDefinition() != typeof(List<>))
+					{
+						return false;
+					}
+					foreach (Type argument in type.GetGenericArguments())
+					{
+						if (!isAllowed(argument)) return false;
+					}
+					return true;
+				}
+				return type.Assembly == typeof(PlayerMessage).Assembly || type.IsPrimitive
+					|| type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime);
+			}
 		}
 	}
 }

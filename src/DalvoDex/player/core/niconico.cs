@@ -181,8 +181,8 @@ namespace DalvoDex.player.core
 			threadid = minfo["thread_id"] as string;
 
 			string is_pStr = minfo["is_premium"] as string;
-			// Only "1" means premium. A missing is_premium key gives null here and throws.
-			if (is_pStr.Trim()=="1") {
+			// Only "1" means premium. An error reply has no is_premium key and counts as not premium.
+			if (is_pStr != null && is_pStr.Trim()=="1") {
 				is_premium = true;
 			} else {
 				is_premium = false;
@@ -204,7 +204,8 @@ namespace DalvoDex.player.core
 		private XmlTextReader getCommentXML(string URI, int commentCount)
 		{
 			Hashtable minfo = getMovieInfo(URI);
-			if (minfo == null)
+			// 削除された動画などのエラー応答にはスレッドがない
+			if (minfo == null || minfo["thread_id"] == null)
 				return null;
 
 			setMovieInfo(minfo);
@@ -718,8 +719,9 @@ namespace DalvoDex.player.core
 				doc.Load(reader);
 
 				XmlNode node = doc.GetElementsByTagName("thread")[0];
-				sval = node.Attributes["last_res"].Value;
 				try {
+					// コメントのないスレッドにはlast_resがない
+					sval = node.Attributes["last_res"].Value;
 					lastres = Int32.Parse(sval);
 					commentCount = lastres;
 					this.lastRes = lastres;
@@ -731,14 +733,14 @@ namespace DalvoDex.player.core
 				}
 
 				node = doc.GetElementsByTagName("view_counter")[0];
-				sval = node.Attributes["video"].Value;
 				try {
+					sval = node.Attributes["video"].Value;
 					lastres = Int32.Parse(sval);
 					playCount = lastres;
 				} catch (Exception) {
 				}
-				sval = node.Attributes["mylist"].Value;
 				try {
+					sval = node.Attributes["mylist"].Value;
 					lastres = Int32.Parse(sval);
 					myListCount = lastres;
 				} catch (Exception) {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -139,7 +140,7 @@ namespace DalvoDex.player.data
                             fileVersion = objXml.GetAttribute("version");
                             try
                             {
-                                this.fileVersion = decimal.Parse(fileVersion);
+                                this.fileVersion = decimal.Parse(fileVersion, CultureInfo.InvariantCulture);
                             }
                             catch
                             {

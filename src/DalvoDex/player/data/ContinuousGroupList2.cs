@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
@@ -147,7 +148,7 @@ namespace DalvoDex.player.data
                             fileVersion = objXml.GetAttribute("version");
                             try
                             {
-                                this.fileVersion = decimal.Parse(fileVersion);
+                                this.fileVersion = decimal.Parse(fileVersion, CultureInfo.InvariantCulture);
                             }
                             catch
                             {

@@ -243,6 +243,7 @@ namespace DalvoDex.player.data
                         // here.
                         info.playerProcess.Kill();
                         closePlayerProcess(info);
+                        j--;
                     }
                 }
 

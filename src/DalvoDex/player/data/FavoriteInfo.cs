@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -503,6 +504,23 @@ namespace DalvoDex.player.data
                     copyInfo.portalList.Add(cui);
                 }
 
+                // The NG list, graph settings, penalty-out flag and date are copied too: the copy
+                // is marked loaded, so nothing reads them from a file.
+                foreach (NGInfo ng in this.ngList.itemlist)
+                {
+                    copyInfo.ngList.add(ng.clone());
+                }
+                if (this.graphViewIniInfo != null)
+                {
+                    copyInfo.graphViewIniInfo = this.graphViewIniInfo.clone();
+                }
+                if (this.graphViewOption != null)
+                {
+                    copyInfo.graphViewOption = this.graphViewOption.clone();
+                }
+                copyInfo.isPenaltyOutUsed = this.isPenaltyOutUsed;
+                copyInfo.registerDate = this.registerDate;
+
                 // Marked as loaded so loadFolder does not try to read a file the copy does not
                 // have yet.
                 copyInfo.isLoad = true;
@@ -673,7 +691,7 @@ namespace DalvoDex.player.data
 
                             try
                             {
-                                this.fileVersion = decimal.Parse(tmpstring);
+                                this.fileVersion = decimal.Parse(tmpstring, CultureInfo.InvariantCulture);
                             }
 
                             catch

@@ -258,7 +258,7 @@ namespace DalvoDex.player.data
                 // value as it is.
                 if (favorInfo.registerDate.Ticks > 0)
                 {
-                    writer.WriteAttributeString("registerDate", favorInfo.registerDate.ToString("yyyy-MM-dd HH:mm:ss"));
+                    writer.WriteAttributeString("registerDate", favorInfo.registerDate.ToString("yyyy-MM-dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo));
                 }
 
                 // Media types other than movie and DVD write only the id and date attributes.

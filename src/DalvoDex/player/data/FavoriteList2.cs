@@ -114,7 +114,7 @@ namespace DalvoDex.player.data
                 {
                     // The format must match the ParseExact pattern in loadFromFile exactly, or
                     // reading the file back fails with Code005.
-                    writer.WriteAttributeString("registerDate", favorInfo.registerDate.ToString("yyyy-MM-dd HH:mm:ss"));
+                    writer.WriteAttributeString("registerDate", favorInfo.registerDate.ToString("yyyy-MM-dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo));
                 }
 
                 writer.WriteEndElement();
@@ -197,9 +197,9 @@ namespace DalvoDex.player.data
                             stVersion = reader.GetAttribute("version");
                             try
                             {
-                                // decimal.Parse uses the current culture, so the "6.0" written by
-                                // FileSave is read under those culture rules.
-                                fileVersion = decimal.Parse(stVersion);
+                                // The "6.0" written by FileSave is read with the invariant
+                                // culture, whatever the machine's decimal separator.
+                                fileVersion = decimal.Parse(stVersion, CultureInfo.InvariantCulture);
                             }
                             catch
                             {

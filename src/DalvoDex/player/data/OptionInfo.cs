@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Security.Cryptography;
 using System.Xml;
 using System.IO;
 using System.Drawing;
@@ -540,7 +541,7 @@ namespace DalvoDex.player.data
                                 if (this.FileVersion < OptionInfo.current_version_decimal)
                                 {
                                     this.nicoOption.accountName = reader.GetAttribute("email");
-                                    this.nicoOption.password = reader.GetAttribute("password");
+                                    this.nicoOption.password = OptionInfo.unprotectPassword(reader.GetAttribute("password"));
 
                                     if (this.nicoOption.accountName != null && this.nicoOption.accountName.Trim().Length > 0)
                                     {
@@ -575,7 +576,7 @@ namespace DalvoDex.player.data
                                     if (this.nicoOption.isUsed)
                                     {
                                         this.nicoOption.accountName = reader.GetAttribute("account");
-                                        this.nicoOption.password = reader.GetAttribute("password");
+                                        this.nicoOption.password = OptionInfo.unprotectPassword(reader.GetAttribute("password"));
                                     }
                                 }
                             }
@@ -1296,6 +1297,35 @@ namespace DalvoDex.player.data
         }
 
         /// <summary>
+        /// パスワードをユーザごとの鍵で暗号化する(DPAPI)
+        /// </summary>
+        private static string protectPassword(string password)
+        {
+            if (password == null || password.Length == 0)
+            {
+                return password;
+            }
+            byte[] data = ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser);
+            return Convert.ToBase64String(data);
+        }
+
+        /// <summary>
+        /// 暗号化したパスワードを戻す。以前の平文のパスワードはそのまま使う
+        /// </summary>
+        private static string unprotectPassword(string stored)
+        {
+            try
+            {
+                byte[] data = ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser);
+                return Encoding.UTF8.GetString(data);
+            }
+            catch
+            {
+                return stored;
+            }
+        }
+
+        /// <summary>
         /// 情報をファイルに保存する
         /// </summary>
         public void saveToFile()
@@ -1335,11 +1365,11 @@ namespace DalvoDex.player.data
                 writer.WriteStartElement("NicoNico");
                 writer.WriteAttributeString("used", this.nicoOption.isUsed.ToString());
                 // Credentials are written only when the account is in use, matching the 6.0
-                // loading rules.
+                // loading rules. The password is written encrypted for the current user.
                 if (this.nicoOption.isUsed)
                 {
                     writer.WriteAttributeString("account", this.nicoOption.accountName);
-                    writer.WriteAttributeString("password", this.nicoOption.password);
+                    writer.WriteAttributeString("password", OptionInfo.protectPassword(this.nicoOption.password));
                 }
                 writer.WriteEndElement();
                 writer.WriteEndElement();

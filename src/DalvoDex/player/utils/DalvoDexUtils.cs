@@ -307,8 +307,12 @@ namespace DalvoDex.player.utils
 		/// <returns></returns>
 		public static Color colorFromStr(string commentColor){
 			if (commentColor.StartsWith("#")) {
-				//16進数 #ffffff
-				string colorstr = "ff" + commentColor.Substring(1);
+				//16進数 #ffffff (#fffは各桁を重ねて#ffffffとする)
+				string hex = commentColor.Substring(1);
+				if (hex.Length == 3) {
+					hex = new string(new char[] { hex[0], hex[0], hex[1], hex[1], hex[2], hex[2] });
+				}
+				string colorstr = "ff" + hex;
 				int color = NToInt(colorstr, 16);
 				Color col = Color.FromArgb(color);
 				return col;

@@ -36,7 +36,11 @@ namespace DalvoDex.player.utils
 			//dataReceivedイベントハンドラを追加
 			process.OutputDataReceived += dataReceived;
 			process.BeginOutputReadLine();
-			process.WaitForInputIdle();
+			try {
+				process.WaitForInputIdle();
+			} catch (InvalidOperationException) {
+				// すぐに終了したプロセス(起動中のものに引き継いだ)は下で調べる
+			}
 			//起動完了（ウィンドウ表示完了まで）待つ
 			Thread.Sleep(500);
 			// If the started process exited at once, it is taken to have handed over to a copy
@@ -68,6 +72,7 @@ namespace DalvoDex.player.utils
 						if(process.MainWindowHandle != IntPtr.Zero){
 							break;
 						}
+						Thread.Sleep(100);
 					}
 					if(process.MainWindowHandle == IntPtr.Zero){
 						//mainWindowが存在しないので探しに行く

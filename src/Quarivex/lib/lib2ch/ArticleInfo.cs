@@ -58,6 +58,11 @@ namespace Quarivex.lib.lib2ch
         StringBuilder sb = new StringBuilder();
 
         int nIndex = dateStr.IndexOf("(");
+        // 曜日のない日付はそのまま読む
+        if (nIndex == -1)
+        {
+          return DateTime.Parse(dateStr);
+        }
         sb.Append(dateStr.Substring(0, nIndex)).Append(" ");
         nIndex = dateStr.IndexOf(")");
         sb.Append(dateStr.Substring(nIndex + 1));

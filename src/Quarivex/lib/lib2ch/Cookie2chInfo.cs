@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
@@ -233,7 +234,7 @@ namespace Quarivex.lib.lib2ch
               stAttribute = reader.GetAttribute("version");
               if (stAttribute != null && stAttribute.Length > 0)
               {
-                FileVersion = decimal.Parse(stAttribute);
+                FileVersion = decimal.Parse(stAttribute, CultureInfo.InvariantCulture);
               }
               else
               {
@@ -244,12 +245,23 @@ namespace Quarivex.lib.lib2ch
             {
               stItem = new Cookie2chInfo();
               stItem.Domain = null;
+              // 中身のない要素には終了要素が来ないので、ここで登録する
+              if (reader.IsEmptyElement)
+              {
+                this.defaultCookie = stItem;
+                stItem = null;
+              }
             }
             else if (reader.LocalName.Equals("cookie"))
             {
               stItem = new Cookie2chInfo();
               stAttribute = reader.GetAttribute("domain");
               stItem.Domain = stAttribute;
+              if (reader.IsEmptyElement)
+              {
+                this.stCookieList.Add(stItem);
+                stItem = null;
+              }
             }
             else if (reader.LocalName.Equals("property"))
             {

@@ -164,12 +164,14 @@ namespace Quarivex.lib.lib2ch {
                     this.statusCode = errorRes.StatusCode;
                     if (this.statusCode == HttpStatusCode.NotModified) {
                         // 304
+                        errorRes.Close();
                         return this.threadList;
                     } else if (this.statusCode == HttpStatusCode.RequestedRangeNotSatisfiable) {
                         // 416(@2ch:あぼーん) 
                         this.errorMessage = "あぼーん発生によるエラー";
                     }
                     this.errorCode = errorRes.StatusDescription.ToString();
+                    errorRes.Close();
                 }else{
                     this.errorCode = "GOL0000";		// 独自のエラーコードの為、今のところ"GOL0000"固定で。
                     this.errorMessage = e.Message;
@@ -251,6 +253,7 @@ namespace Quarivex.lib.lib2ch {
                         this.errorMessage = "あぼーん発生によるエラー";
                     }
                     this.errorCode = errorRes.StatusDescription.ToString();
+                    errorRes.Close();
                 }else{
                     this.errorCode = "GOL0000";		// 独自のエラーコードの為、今のところ"GOL0000"固定で。
                     this.errorMessage = e.Message;

@@ -163,6 +163,7 @@ namespace Quarivex.lib.lib2ch {
             // numbering from currentNo also applies here.
             System.IO.StreamReader sr = new System.IO.StreamReader(fileName,System.Text.Encoding.UTF8);
             String responseText = sr.ReadToEnd();
+            sr.Close();
             return this.createArticleInfoList(responseText);
         }
 
