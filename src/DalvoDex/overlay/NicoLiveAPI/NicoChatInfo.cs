@@ -1,3 +1,0 @@
-namespace DalvoDex.overlay.NicoLiveAPI
-{
-}

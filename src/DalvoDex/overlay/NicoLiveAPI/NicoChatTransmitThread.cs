@@ -1,6 +1,0 @@
-using System.Net.Sockets;
-using DalvoDex.player.utils;
-
-namespace DalvoDex.overlay.NicoLiveAPI
-{
-}
