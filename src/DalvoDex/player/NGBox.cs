@@ -112,26 +112,26 @@ namespace DalvoDex.player
       {
         foreach (ListViewItem item in this.ngListView.Items)
         {
-          NGInfo tablngInfo = (NGInfo)item.Tag;
+          NGInfo itemNGInfo = (NGInfo)item.Tag;
 
           // 修正中の自分自身(複製を渡されても、編集元の選択行)は対象外
-          if (tablngInfo == this.ngInfo || (this.ngInfo != null && item.Selected))
+          if (itemNGInfo == this.ngInfo || (this.ngInfo != null && item.Selected))
             continue;
 
           switch (cmbNGType.SelectedIndex)
           {
             case 0:
-              if ((tablngInfo.ngType != NGInfoType.id) ||
-                (!tablngInfo.text.Equals(txtNGText.Text)) ||
-                (tablngInfo.isRegExp != chkRegExp.Checked))
+              if ((itemNGInfo.ngType != NGInfoType.id) ||
+                (!itemNGInfo.text.Equals(txtNGText.Text)) ||
+                (itemNGInfo.isRegExp != chkRegExp.Checked))
                 continue;
               bOverlap = true;
               break;
             case 1:
-              if (tablngInfo.ngType != NGInfoType.comment)
+              if (itemNGInfo.ngType != NGInfoType.comment)
                 continue;
-              if ((tablngInfo.text.Equals(txtNGText.Text)) &&
-                  (tablngInfo.isRegExp == chkRegExp.Checked))
+              if ((itemNGInfo.text.Equals(txtNGText.Text)) &&
+                  (itemNGInfo.isRegExp == chkRegExp.Checked))
                 bOverlap = true;
               break;
           }

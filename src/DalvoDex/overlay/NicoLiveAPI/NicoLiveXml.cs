@@ -30,10 +30,10 @@ namespace DalvoDex.overlay.NicoLiveAPI
 			{
 				xdoc = XDocument.Load(reader);
 			}
-			List<NicoLiveComment> affiliateCollection = new List<NicoLiveComment>();
+			List<NicoLiveComment> nicoLiveComments;
 			// The thread, no, vpos, date and user_id attributes are required; if any is missing or
 			// not numeric, the whole load throws instead of skipping that chat.
-			affiliateCollection = (from item in xdoc.Descendants("chat")
+			nicoLiveComments = (from item in xdoc.Descendants("chat")
 								   select new NicoLiveComment()
 								   {
 									   thread = item.Attribute("thread").Value,
@@ -47,7 +47,7 @@ namespace DalvoDex.overlay.NicoLiveAPI
 									   premium = (item.Attribute("premium") != null ? "1".Equals(item.Attribute("premium").Value) ? 1 : 0 : 0) != 0
 								   }
 									  ).ToList();
-			return affiliateCollection;
+			return nicoLiveComments;
 		}
 	}
 }

@@ -132,10 +132,10 @@ namespace DalvoDex.player.core
 
 			// The video type prefix and the numeric ID are taken from the watch URL; a URL that
 			// does not match returns null before any request is made.
-			Match festive_sm = regex_uri.Match(URI);
-			if (festive_sm.Success) {
-				vtype = festive_sm.Groups["videotype"].ToString();
-				videoId = festive_sm.Groups["videoid"].ToString();
+			Match uriMatch = regex_uri.Match(URI);
+			if (uriMatch.Success) {
+				vtype = uriMatch.Groups["videotype"].ToString();
+				videoId = uriMatch.Groups["videoid"].ToString();
 			} else {
 				return null;
 			}
@@ -390,10 +390,10 @@ namespace DalvoDex.player.core
 				}
 			}
 
-			Match festive_sm = regex_uri.Match(commentUrlInfo.commentUrl);
-			if (festive_sm.Success) {
-				vtype = festive_sm.Groups["videotype"].ToString();
-				videoId = festive_sm.Groups["videoid"].ToString();
+			Match uriMatch = regex_uri.Match(commentUrlInfo.commentUrl);
+			if (uriMatch.Success) {
+				vtype = uriMatch.Groups["videotype"].ToString();
+				videoId = uriMatch.Groups["videoid"].ToString();
 			} else {
 				return false;
 			}
