@@ -22,7 +22,7 @@ namespace DalvoDex.overlay.NicoLiveAPI
 			// of the machine's zone; for example 0 gives 1970-01-01 09:00.
 			DateTime dt = new DateTime(1970, 1, 1, 9, 0, 0);
 
-			dt = dt.AddSeconds((double)lvalue);
+			dt = dt.AddSeconds(lvalue);
 			return dt;
 		}
 	}

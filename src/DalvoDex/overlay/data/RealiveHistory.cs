@@ -1076,7 +1076,7 @@ namespace DalvoDex.overlay.data
                                 // value that cannot be parsed fails the load here.
                                 if (optionInfo.upDownViewTime < 1 || optionInfo.upDownViewTime > 10)
                                 {
-                                    optionInfo.upDownViewTime = (decimal)2.5;
+                                    optionInfo.upDownViewTime = OverlayOptionInfo.defalutUpdownViewTime;
                                 }
                             }
                             catch (Exception)

@@ -1072,7 +1072,7 @@ namespace DalvoDex.overlay.data
                                     if (opInfo.upDownViewTime < 1 ||
                                         opInfo.upDownViewTime > 10)
                                     {
-                                        opInfo.upDownViewTime = 2.5m;
+                                        opInfo.upDownViewTime = OverlayOptionInfo.defalutUpdownViewTime;
                                     }
                                 }
                                 catch (Exception )

@@ -71,7 +71,7 @@ namespace DalvoDex.player.data
                 // throws ArgumentOutOfRangeException from the list.
                 if (index < groupList.Count)
                 {
-                    return (ContinuousGroupInfo)groupList[index];
+                    return groupList[index];
                 }
                 else
                 {
@@ -251,7 +251,7 @@ namespace DalvoDex.player.data
 
                 for (int i = 0; i < groupList.Count; i++)
                 {
-                    ContinuousGroupInfo groupInfo = (ContinuousGroupInfo)groupList[i];
+                    ContinuousGroupInfo groupInfo = groupList[i];
                     SaveChild(groupInfo, objXml);
                 }
                 objXml.WriteEndElement();

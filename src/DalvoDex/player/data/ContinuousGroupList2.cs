@@ -73,7 +73,7 @@ namespace DalvoDex.player.data
 
                 for (int i = 0; i < groupList.Count; i++)
                 {
-                    ContinuousGroupInfo groupInfo = (ContinuousGroupInfo)groupList[i];
+                    ContinuousGroupInfo groupInfo = groupList[i];
                     SaveChild(groupInfo, objXml);
                 }
                 objXml.WriteEndElement();

@@ -1464,8 +1464,7 @@ namespace DalvoDex.player.data
                             deleteCount = 0;
 
                             tmpstring = xmlreader.GetAttribute("filetype");
-                            if ( (int)(realiveHistory.realiveInfo.liveMedia.media) == 
-                                 (int)LiveMediaEnum.live2ch)
+                            if (realiveHistory.realiveInfo.liveMedia.media == LiveMediaEnum.live2ch)
                             {
                                 // 2ch logs: missing filetype means "dat", any other value fails.
                                 if (tmpstring == null || tmpstring.Trim().Length == 0)
@@ -1499,8 +1498,7 @@ namespace DalvoDex.player.data
                                 }
                                 realiveHistory.fileType = tmpstring;
                             }
-                            else if ((int)realiveHistory.realiveInfo.liveMedia.media == 
-                                (int)LiveMediaEnum.liveNico)
+                            else if (realiveHistory.realiveInfo.liveMedia.media == LiveMediaEnum.liveNico)
                             {
                                 // Niconico logs: missing filetype means "xml", any other value
                                 // fails.
@@ -2399,8 +2397,8 @@ namespace DalvoDex.player.data
             if (commentUrlInfo.commentMediaType == CommentMediaType.realiveHistory)
             {
 
-                RealiveHistory rHlstt = commentUrlInfo.realiveHistory;
-                RealiveInfo rInfo = rHlstt.realiveInfo;
+                RealiveHistory realiveHistory = commentUrlInfo.realiveHistory;
+                RealiveInfo rInfo = realiveHistory.realiveInfo;
 
                 writer.WriteStartElement("RealiveHistory");
                 writer.WriteAttributeString("id", rInfo.Id);
@@ -2490,47 +2488,45 @@ namespace DalvoDex.player.data
 
                 writer.WriteStartElement("Live");
                 writer.WriteAttributeString("start",
-                    rHlstt.startDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                    realiveHistory.startDate.ToString("yyyy/MM/dd HH:mm:ss"));
                 writer.WriteAttributeString("end",
-                    rHlstt.endDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                    realiveHistory.endDate.ToString("yyyy/MM/dd HH:mm:ss"));
                 writer.WriteEndElement();
 
                 // The "count" attribute is written but not read back; the File elements define the
                 // list.
                 writer.WriteStartElement("FileList");
-                writer.WriteAttributeString("count", rHlstt.fileList.Count.ToString());
-                if ((int)rHlstt.realiveInfo.liveMedia.media ==
-                     (int)LiveMediaEnum.live2ch)
+                writer.WriteAttributeString("count", realiveHistory.fileList.Count.ToString());
+                if (realiveHistory.realiveInfo.liveMedia.media == LiveMediaEnum.live2ch)
                 {
                     // A missing file type is filled in with the same default the reader uses, and
                     // stored in the history too.
-                    if (rHlstt.fileType == null)
+                    if (realiveHistory.fileType == null)
                     {
-                        rHlstt.fileType = "dat";
+                        realiveHistory.fileType = "dat";
                     }
-                    writer.WriteAttributeString("filetype", rHlstt.fileType);
+                    writer.WriteAttributeString("filetype", realiveHistory.fileType);
                 }
-                else if (rHlstt.realiveInfo.liveMedia.media == LiveMediaEnum.twitter)
+                else if (realiveHistory.realiveInfo.liveMedia.media == LiveMediaEnum.twitter)
                 {
-                    if (rHlstt.fileType == null)
+                    if (realiveHistory.fileType == null)
                     {
-                        rHlstt.fileType = "xml";
+                        realiveHistory.fileType = "xml";
                     }
-                    writer.WriteAttributeString("filetype", rHlstt.fileType);
+                    writer.WriteAttributeString("filetype", realiveHistory.fileType);
                 }
-                else if ((int)rHlstt.realiveInfo.liveMedia.media ==
-                    (int)LiveMediaEnum.liveNico)
+                else if (realiveHistory.realiveInfo.liveMedia.media == LiveMediaEnum.liveNico)
                 {
-                    if (rHlstt.fileType == null)
+                    if (realiveHistory.fileType == null)
                     {
-                        rHlstt.fileType = "xml";
+                        realiveHistory.fileType = "xml";
                     }
-                    writer.WriteAttributeString("filetype", rHlstt.fileType);
+                    writer.WriteAttributeString("filetype", realiveHistory.fileType);
                 }
 
                 // Indices are written from 1 upwards.
                 int count = 1;
-                foreach (string url in rHlstt.fileList)
+                foreach (string url in realiveHistory.fileList)
                 {
                     writer.WriteStartElement("File");
                     writer.WriteAttributeString("index", count.ToString());
@@ -2541,10 +2537,10 @@ namespace DalvoDex.player.data
                 writer.WriteEndElement();
                 
                 // The history's NG list is written only when it has entries.
-                if(rHlstt.ngList.Count > 0)
+                if(realiveHistory.ngList.Count > 0)
                 {
                     writer.WriteStartElement("NGList");
-                    foreach(NGInfo info in rHlstt.ngList)
+                    foreach(NGInfo info in realiveHistory.ngList)
                     {
                         writer.WriteStartElement("NGInfo");
                         switch(info.ngType)

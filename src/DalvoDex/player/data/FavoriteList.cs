@@ -229,7 +229,7 @@ namespace DalvoDex.player.data
 
                 for (i = 0; i < this.itemlist.Count; i++)
                 {
-                    favorInfo = (FavoriteInfo)this.itemlist[i];
+                    favorInfo = this.itemlist[i];
                     SaveChild(favorInfo, writer);
                 }
 

@@ -86,8 +86,8 @@ namespace DalvoDex.player.data
             playerInfo.groupListWidth = default_groupListWidth;
             // These defaults also replace any port read from the file that falls outside 1000 to
             // 65535.
-            mainTcpPort = 26001;
-            playerTcpPort = 27001;
+            mainTcpPort = DalvoDexConstants.mainTcpPort;
+            playerTcpPort = DalvoDexConstants.startTcpPort;
 
             // Null means no folder is configured; FileSave skips null values, so an existing entry
             // in the file is left as it is.
@@ -150,24 +150,24 @@ namespace DalvoDex.player.data
             // TCPポート (メイン)
             try
             {
-                mainTcpPort = WinApiUtils.GetPrivateProfileInt("port", "main", 26001, fileName);
+                mainTcpPort = WinApiUtils.GetPrivateProfileInt("port", "main", DalvoDexConstants.mainTcpPort, fileName);
                 // Out-of-range values fall back to the default; for example 80 becomes 26001.
-                if ((mainTcpPort < 1000) || (mainTcpPort > 65535)) mainTcpPort = 26001;
+                if ((mainTcpPort < 1000) || (mainTcpPort > 65535)) mainTcpPort = DalvoDexConstants.mainTcpPort;
             }
             catch
             {
-                mainTcpPort = 26001;
+                mainTcpPort = DalvoDexConstants.mainTcpPort;
             }
 
             // TCPポート (プレーヤー)
             try
             {
-                playerTcpPort = WinApiUtils.GetPrivateProfileInt("port", "player", 27001, fileName);
-                if ((playerTcpPort < 1000) || (playerTcpPort > 65535)) playerTcpPort = 27001;
+                playerTcpPort = WinApiUtils.GetPrivateProfileInt("port", "player", DalvoDexConstants.startTcpPort, fileName);
+                if ((playerTcpPort < 1000) || (playerTcpPort > 65535)) playerTcpPort = DalvoDexConstants.startTcpPort;
             }
             catch
             {
-                playerTcpPort = 27001;
+                playerTcpPort = DalvoDexConstants.startTcpPort;
             }
 
             // 動画ディレクトリ取得
