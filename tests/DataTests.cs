@@ -11,7 +11,7 @@ using DalvoDex.player.utils;
 
 namespace DalvoDex.Tests
 {
-    /// <summary>オプション・ini・お気に入り・グループ・実況履歴の保存と読み込み (J11-J15)</summary>
+    /// <summary>オプション・ini・お気に入り・グループ・実況履歴の保存と読み込み</summary>
     public class DataTests
     {
         internal static RealiveHistory history2ch(string dir, DateTime start)

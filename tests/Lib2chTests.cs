@@ -9,7 +9,7 @@ using Quarivex.lib.log;
 
 namespace DalvoDex.Tests
 {
-    /// <summary>lib2ch とロガーを 2ch の代役サーバ相手に (J17)</summary>
+    /// <summary>lib2ch とロガーを 2ch の代役サーバ相手に</summary>
     public class Lib2chTests
     {
         class ListLogger : Logger

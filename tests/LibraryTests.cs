@@ -10,7 +10,7 @@ using DalvoDex.overlay.NicoLiveAPI;
 
 namespace DalvoDex.Tests
 {
-    /// <summary>シェアウェアライブラリ、ユーティリティ、ニコ生API解析 (J16, J18)</summary>
+    /// <summary>シェアウェアライブラリ、ユーティリティ、ニコ生API解析</summary>
     public class LibraryTests
     {
         [Fact]

@@ -14,7 +14,7 @@ using DalvoDex.player.utils;
 
 namespace DalvoDex.Tests
 {
-    /// <summary>本体: 読み込み、メニュー、再生の制限、ダイアログ、プレイヤーからのメッセージ (J1-J6)</summary>
+    /// <summary>本体: 読み込み、メニュー、再生の制限、ダイアログ、プレイヤーからのメッセージ</summary>
     public class MainProgramTests
     {
         internal const int mainPort = 36011;

@@ -9,7 +9,7 @@ using DalvoDex.player.data;
 
 namespace DalvoDex.Tests
 {
-    /// <summary>ニコニコのコメント取得・投稿を代役サーバ相手に (J9)</summary>
+    /// <summary>ニコニコのコメント取得・投稿を代役サーバ相手に</summary>
     public class NiconicoTests
     {
         static OptionInfo options(string password = "secret")

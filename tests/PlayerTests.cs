@@ -17,7 +17,7 @@ using DalvoDex.player.utils;
 
 namespace DalvoDex.Tests
 {
-    /// <summary>プレイヤー: 起動モード、コメントの読み込み、DVDのトラック選択、本体とのメッセージ (J7)</summary>
+    /// <summary>プレイヤー: 起動モード、コメントの読み込み、DVDのトラック選択、本体とのメッセージ</summary>
     public class PlayerTests
     {
         const int mainPort = 36021;

@@ -15,7 +15,7 @@ using DalvoDex.player.utils;
 
 namespace DalvoDex.Tests
 {
-    /// <summary>実況履歴のコメント、NG、ペナルティ外出し、コメント時差 (J8, J10)</summary>
+    /// <summary>実況履歴のコメント、NG、ペナルティ外出し、コメント時差</summary>
     public class PortalTests
     {
         static readonly DateTime start = new DateTime(2024, 1, 1, 12, 0, 0);
